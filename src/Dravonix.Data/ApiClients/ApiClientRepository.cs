@@ -28,7 +28,7 @@ public class ApiClientRepository : DravonixDbRepository, IApiClientRepository, I
     public async Task<DravonixApiClientCollection> GetApiClientsAsync(ApiClientQuery query)
         => await DbCentre.ApiClients.Where(query.ToMongoOdataFilter())
                          .SetQueryOptions(query, nameof(DravonixApiClient.CreatedOnUtc))
-                         .ToOEliteCollectionAsync();
+                         .ToOEliteCollectionAsync<DravonixApiClientCollection>();
 
     public async Task<DravonixApiClient> UpdateApiClientAsync(DravonixApiClient apiClient)
     {
@@ -271,7 +271,7 @@ public class ApiClientRepository : DravonixDbRepository, IApiClientRepository, I
         return result.ModifiedCount;
     }
 
-    public async Task<(DravonixApiClientCollection Clients, long TotalCount)> GetForTenantPagedAsync(
+    public async Task<(DravonixApiClientCollection ApiClients, long TotalCount)> GetForTenantPagedAsync(
         ITenantContext tenantContext,
         int pageNumber = 1,
         int pageSize = 50)
@@ -291,7 +291,7 @@ public class ApiClientRepository : DravonixDbRepository, IApiClientRepository, I
         return (collection, totalCount);
     }
 
-    public async Task<(DravonixApiClientCollection Clients, long TotalCount)> GetActiveForTenantPagedAsync(
+    public async Task<(DravonixApiClientCollection ApiClients, long TotalCount)> GetActiveForTenantPagedAsync(
         ITenantContext tenantContext,
         int pageNumber = 1,
         int pageSize = 50)
@@ -310,7 +310,7 @@ public class ApiClientRepository : DravonixDbRepository, IApiClientRepository, I
         return (collection, totalCount);
     }
 
-    public async Task<(DravonixApiClientCollection Clients, long TotalCount)> GetByScopeForTenantPagedAsync(
+    public async Task<(DravonixApiClientCollection ApiClients, long TotalCount)> GetByScopeForTenantPagedAsync(
         string scope,
         ITenantContext tenantContext,
         int pageNumber = 1,
@@ -330,7 +330,7 @@ public class ApiClientRepository : DravonixDbRepository, IApiClientRepository, I
         return (collection, totalCount);
     }
 
-    public async Task<(DravonixApiClientCollection Clients, long TotalCount)> GetCreatedWithinRangeForTenantPagedAsync(
+    public async Task<(DravonixApiClientCollection ApiClients, long TotalCount)> GetCreatedWithinRangeForTenantPagedAsync(
         DateTime startDateUtc, DateTime endDateUtc,
         ITenantContext tenantContext, int pageNumber = 1, int pageSize = 50)
     {
@@ -349,7 +349,7 @@ public class ApiClientRepository : DravonixDbRepository, IApiClientRepository, I
         return (collection, totalCount);
     }
 
-    public async Task<(DravonixApiClientCollection Clients, long TotalCount)> GetForApplicationPagedAsync(
+    public async Task<(DravonixApiClientCollection ApiClients, long TotalCount)> GetForApplicationPagedAsync(
         ITenantContext tenantContext,
         IApplicationContext applicationContext,
         int pageNumber = 1,
@@ -370,7 +370,7 @@ public class ApiClientRepository : DravonixDbRepository, IApiClientRepository, I
         return (collection, totalCount);
     }
 
-    public async Task<(DravonixApiClientCollection Clients, long TotalCount)> GetActiveForApplicationPagedAsync(
+    public async Task<(DravonixApiClientCollection ApiClients, long TotalCount)> GetActiveForApplicationPagedAsync(
         ITenantContext tenantContext,
         IApplicationContext applicationContext,
         int pageNumber = 1,
@@ -392,7 +392,7 @@ public class ApiClientRepository : DravonixDbRepository, IApiClientRepository, I
         return (collection, totalCount);
     }
 
-    public async Task<(DravonixApiClientCollection Clients, long TotalCount)> GetByScopeForApplicationPagedAsync(
+    public async Task<(DravonixApiClientCollection ApiClients, long TotalCount)> GetByScopeForApplicationPagedAsync(
         string scope,
         ITenantContext tenantContext,
         IApplicationContext applicationContext,
@@ -443,7 +443,7 @@ public class ApiClientRepository : DravonixDbRepository, IApiClientRepository, I
     /// </summary>
     /// <param name="query">API client query parameters</param>
     /// <returns>Tuple containing API clients collection and total count</returns>
-    public async Task<(DravonixApiClientCollection Clients, long TotalCount)> QueryApiClientsAsync(ApiClientQuery query)
+    public async Task<(DravonixApiClientCollection ApiClients, long TotalCount)> QueryApiClientsAsync(ApiClientQuery query)
     {
         var collection = await GetApiClientsAsync(query);
         var totalCount = await DbCentre.ApiClients.CountAsync();

@@ -112,6 +112,16 @@ public class AuditLogRepository : DravonixDbRepository, IAuditLogRepository
         return results;
     }
 
+    public async Task<long> GetCountByTenantAsync(string tenantId)
+    {
+        if (!DbObjectId.TryParse(tenantId, out var tenantIdValue))
+            throw new ArgumentException("Invalid tenant ID format", nameof(tenantId));
+
+        return await DbCentre.AuditLogs
+            .Where(a => a.OwnerTenantId == tenantIdValue)
+            .CountAsync();
+    }
+
     public async Task<DravonixAuditLogCollection> GetByUserIdAsync(string tenantId, string userId, int maxResults = 1000)
     {
         if (maxResults > 100000)
@@ -199,7 +209,7 @@ public class AuditLogRepository : DravonixDbRepository, IAuditLogRepository
         return results;
     }
 
-    public async Task<(DravonixAuditLogCollection results, long totalCount)> GetByTenantIdPagedAsync(
+    public async Task<(DravonixAuditLogCollection logs, long totalCount)> GetByTenantIdPagedAsync(
         string tenantId,
         int pageNumber = 1,
         int pageSize = 50)
@@ -223,7 +233,7 @@ public class AuditLogRepository : DravonixDbRepository, IAuditLogRepository
         return (results, totalCount);
     }
 
-    public async Task<(DravonixAuditLogCollection results, long totalCount)> SearchAuditLogsAsync(
+    public async Task<(DravonixAuditLogCollection logs, long totalCount)> SearchAuditLogsAsync(
         string? tenantId = null,
         string? userId = null,
         string? eventType = null,
@@ -309,7 +319,7 @@ public class AuditLogRepository : DravonixDbRepository, IAuditLogRepository
         return results;
     }
 
-    public async Task<(DravonixAuditLogCollection results, long totalCount)> GetPagedAsync(
+    public async Task<(DravonixAuditLogCollection logs, long totalCount)> GetPagedAsync(
         string? tenantId = null,
         string? userId = null,
         string? eventType = null,

@@ -44,7 +44,7 @@ public class IncidentRepository(DravonixDbCentre dbCentre, DravonixAppConfig app
     public async Task<Incident> UpdateAsync(Incident entity)
     {
         entity.UpdatedOnUtc = DateTime.UtcNow;
-        await DbCentre.Incidents.ReplaceAsync(entity, makeUpsert: false);
+        await DbCentre.Incidents.ReplaceAsync(entity, upsert: false);
         return entity;
     }
 
@@ -202,7 +202,7 @@ public class IncidentRepository(DravonixDbCentre dbCentre, DravonixAppConfig app
         incident.Status = status;
         incident.UpdatedOnUtc = DateTime.UtcNow;
 
-        await DbCentre.Incidents.ReplaceAsync(incident, makeUpsert: false);
+        await DbCentre.Incidents.ReplaceAsync(incident, upsert: false);
         return true;
     }
 
@@ -223,7 +223,7 @@ public class IncidentRepository(DravonixDbCentre dbCentre, DravonixAppConfig app
         incident.ResolutionNotes = resolutionNotes;
         incident.UpdatedOnUtc = DateTime.UtcNow;
 
-        await DbCentre.Incidents.ReplaceAsync(incident, makeUpsert: false);
+        await DbCentre.Incidents.ReplaceAsync(incident, upsert: false);
         return true;
     }
 

@@ -29,7 +29,7 @@ public class NotificationLogRepository : DravonixDbRepository, INotificationLogR
 
     public async Task<NotificationLog> UpdateAsync(NotificationLog entity)
     {
-        await DbCentre.NotificationLogs.ReplaceAsync(entity, isNew: false);
+        await DbCentre.NotificationLogs.ReplaceAsync(entity, upsert: false);
         return entity;
     }
 

@@ -44,7 +44,7 @@ public class NotificationTemplateRepository : DravonixDbRepository, INotificatio
         entity.CreatedOnUtc = DateTime.UtcNow;
         entity.UpdatedOnUtc = DateTime.UtcNow;
 
-        await DbCentre.NotificationTemplates.ReplaceAsync(entity, isUpsert: true);
+        await DbCentre.NotificationTemplates.ReplaceAsync(entity, upsert: true);
         return entity;
     }
 
@@ -54,7 +54,7 @@ public class NotificationTemplateRepository : DravonixDbRepository, INotificatio
     public async Task<NotificationTemplate> UpdateAsync(NotificationTemplate entity)
     {
         entity.UpdatedOnUtc = DateTime.UtcNow;
-        await DbCentre.NotificationTemplates.ReplaceAsync(entity, isUpsert: false);
+        await DbCentre.NotificationTemplates.ReplaceAsync(entity, upsert: false);
         return entity;
     }
 
@@ -282,7 +282,7 @@ public class NotificationTemplateRepository : DravonixDbRepository, INotificatio
         template.LastUsedUtc = DateTime.UtcNow;
         template.UpdatedOnUtc = DateTime.UtcNow;
 
-        await DbCentre.NotificationTemplates.ReplaceAsync(template, isUpsert: false);
+        await DbCentre.NotificationTemplates.ReplaceAsync(template, upsert: false);
         return true;
     }
 

@@ -1,0 +1,12 @@
+namespace Dravonix.Common.Jobs.Enums;
+
+public enum JobStatus
+{
+    Pending,
+    Scheduled,
+    Queued,
+    Processing,
+    Completed,
+    Failed,
+    Cancelled
+}

@@ -1,0 +1,7 @@
+namespace Dravonix.Common.Processes.Enums;
+
+public enum ProcessStatus
+{
+    Running,
+    Stopped
+}

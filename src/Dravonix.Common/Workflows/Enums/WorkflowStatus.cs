@@ -1,0 +1,8 @@
+namespace Dravonix.Common.Workflows.Enums;
+
+public enum WorkflowStatus
+{
+    Pending,
+    InProgress,
+    Completed
+}
