@@ -252,7 +252,7 @@ public class ApiClientRepository : DravonixDbRepository, IApiClientRepository, I
         };
 
         var collection = await GetApiClientsAsync(query);
-        var totalCount = 0L;
+        var totalCount = await DbCentre.ApiClients.Where(query.ToMongoOdataFilter()).CountAsync();
 
         return (collection, totalCount);
     }
@@ -305,7 +305,7 @@ public class ApiClientRepository : DravonixDbRepository, IApiClientRepository, I
         };
 
         var collection = await GetApiClientsAsync(query);
-        var totalCount = await DbCentre.ApiClients.CountAsync();
+        var totalCount = await DbCentre.ApiClients.Where(query.ToMongoOdataFilter()).CountAsync();
 
         return (collection, totalCount);
     }
@@ -325,7 +325,7 @@ public class ApiClientRepository : DravonixDbRepository, IApiClientRepository, I
         };
 
         var collection = await GetApiClientsAsync(query);
-        var totalCount = 0L;
+        var totalCount = await DbCentre.ApiClients.Where(query.ToMongoOdataFilter()).CountAsync();
 
         return (collection, totalCount);
     }
@@ -344,7 +344,7 @@ public class ApiClientRepository : DravonixDbRepository, IApiClientRepository, I
         };
 
         var collection = await GetApiClientsAsync(query);
-        var totalCount = 0L;
+        var totalCount = await DbCentre.ApiClients.Where(query.ToMongoOdataFilter()).CountAsync();
 
         return (collection, totalCount);
     }
@@ -365,7 +365,7 @@ public class ApiClientRepository : DravonixDbRepository, IApiClientRepository, I
         };
 
         var collection = await GetApiClientsAsync(query);
-        var totalCount = 0L;
+        var totalCount = await DbCentre.ApiClients.Where(query.ToMongoOdataFilter()).CountAsync();
 
         return (collection, totalCount);
     }
@@ -387,7 +387,7 @@ public class ApiClientRepository : DravonixDbRepository, IApiClientRepository, I
         };
 
         var collection = await GetApiClientsAsync(query);
-        var totalCount = 0L;
+        var totalCount = await DbCentre.ApiClients.Where(query.ToMongoOdataFilter()).CountAsync();
 
         return (collection, totalCount);
     }
@@ -410,7 +410,7 @@ public class ApiClientRepository : DravonixDbRepository, IApiClientRepository, I
         };
 
         var collection = await GetApiClientsAsync(query);
-        var totalCount = 0L;
+        var totalCount = await DbCentre.ApiClients.Where(query.ToMongoOdataFilter()).CountAsync();
 
         return (collection, totalCount);
     }
@@ -433,7 +433,7 @@ public class ApiClientRepository : DravonixDbRepository, IApiClientRepository, I
         };
 
         var collection = await GetApiClientsAsync(query);
-        var totalCount = 0L;
+        var totalCount = await DbCentre.ApiClients.Where(query.ToMongoOdataFilter()).CountAsync();
 
         return (collection, totalCount);
     }
@@ -446,7 +446,7 @@ public class ApiClientRepository : DravonixDbRepository, IApiClientRepository, I
     public async Task<(DravonixApiClientCollection ApiClients, long TotalCount)> QueryApiClientsAsync(ApiClientQuery query)
     {
         var collection = await GetApiClientsAsync(query);
-        var totalCount = await DbCentre.ApiClients.CountAsync();
+        var totalCount = await DbCentre.ApiClients.Where(query.ToMongoOdataFilter()).CountAsync();
 
         return (collection, totalCount);
     }

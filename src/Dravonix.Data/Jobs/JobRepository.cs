@@ -393,9 +393,26 @@ public class JobRepository : DravonixDbRepository, IJobRepository
         if (query.ScheduledTimeUtc.HasValue)
             queryBuilder = queryBuilder.Where(j => j.ScheduledForUtc <= query.ScheduledTimeUtc);
 
-        // Apply pagination - simplified
-        queryBuilder = queryBuilder.Skip(query.PageIndex * query.PageSize);
-        queryBuilder = queryBuilder.Take(query.PageSize);
+        if (!string.IsNullOrEmpty(query.QueueName))
+            queryBuilder = queryBuilder.Where(j => j.QueueName == query.QueueName);
+
+        if (query.WorkflowId.HasValue)
+            queryBuilder = queryBuilder.Where(j => j.WorkflowId == query.WorkflowId);
+
+        if (query.ParentJobId.HasValue)
+            queryBuilder = queryBuilder.Where(j => j.ParentJobId == query.ParentJobId);
+
+        if (!string.IsNullOrEmpty(query.OwnerTenantId))
+            queryBuilder = queryBuilder.Where(j => j.OwnerTenantId == DbObjectId.Parse(query.OwnerTenantId));
+
+        if (!string.IsNullOrEmpty(query.OwnerApplicationId))
+            queryBuilder = queryBuilder.Where(j => j.OwnerApplicationId == DbObjectId.Parse(query.OwnerApplicationId));
+
+        if (!string.IsNullOrEmpty(query.Namespace))
+            queryBuilder = queryBuilder.Where(j => j.Namespace == query.Namespace);
+
+        // Apply sort and pagination
+        queryBuilder = queryBuilder.SetQueryOptions(query, nameof(DravonixJob.CreatedOnUtc));
         
         var result = await queryBuilder.FetchAsync<DravonixJob, DravonixJobCollection>(true);
         return result;

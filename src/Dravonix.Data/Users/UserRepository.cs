@@ -79,23 +79,7 @@ namespace Dravonix.Data.Users
             long total = 0;
             if (collection.Items is { Count: > 0 })
             {
-                total = await DbCentre.Users.Where(u => u.UserId == query.UserId
-                                                       && u.Email ==
-                                                       (query.Email == null
-                                                           ? (string)null
-                                                           : query.Email.ToLowerInvariant())
-                                                       && u.Username == query.Username
-                                                       && u.IsActive ==
-                                                       (query.IsActive ==
-                                                        null
-                                                            ? (bool?)null
-                                                            : query.IsActive.Value)
-                                                       && u.IsVerified ==
-                                                       (query.IsVerified ==
-                                                        null
-                                                            ? (bool?)null
-                                                            : query.IsVerified.Value)
-                ).CountAsync();
+                total = await users.CountAsync();
             }
 
             collection.TotalCount = (int)total;
