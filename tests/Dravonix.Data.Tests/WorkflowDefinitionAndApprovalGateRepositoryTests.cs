@@ -6,20 +6,20 @@ namespace Dravonix.Data.Tests;
 
 public class WorkflowDefinitionAndApprovalGateRepositoryTests
 {
-    private readonly WorkflowDefinitionRepository _defs;
+    private readonly WorkflowDefinitionRepository _definitions;
     private readonly ApprovalGateRepository _gates;
     private readonly TestContext _a = TestContext.NewTenant(), _b = TestContext.NewTenant();
 
     public WorkflowDefinitionAndApprovalGateRepositoryTests()
     {
         var centre = TestDb.NewCentre(out var config);
-        _defs = new WorkflowDefinitionRepository(centre, config);
+        _definitions = new WorkflowDefinitionRepository(centre, config);
         _gates = new ApprovalGateRepository(centre, config);
     }
 
     private Task<WorkflowDefinition> Add(string version, TestContext ctx, int minute = 0, string type = "Checker",
                                          string ns = "web", bool active = true)
-        => _defs.AddAsync(new WorkflowDefinition
+        => _definitions.AddAsync(new WorkflowDefinition
         {
             WorkflowType = type, Version = version, Name = "Site " + ns, Description = "v" + version, Category = ns, Tags = [ns],
             Namespace = ns, IsActive = active, OwnerTenantId = ctx.CurrentTenantId!.Value, CreatedOnUtc = DateTime.UtcNow.AddMinutes(minute)
@@ -43,23 +43,23 @@ public class WorkflowDefinitionAndApprovalGateRepositoryTests
     }
 
     [Fact]
-    public async Task Workflow_defs_add_get_versions_usage_and_delete()
+    public async Task Workflow_definitions_add_get_versions_usage_and_delete()
     {
         var definition = await Add("1.9.0", _a);
         var newest = await Add("1.10.0", _a);
         await Add("1.2.0", _a);
         await Add("2.0.0", _b);
-        Assert.Equal(definition.Id, (await _defs.GetByWorkflowDefinitionIdAsync("Checker:1.9.0", _a))!.Id);
-        Assert.Null(await _defs.GetByWorkflowDefinitionIdAsync("Checker:1.9.0", _b));
-        Assert.Equal(newest.Id, (await _defs.GetLatestVersionAsync("Checker", _a))!.Id);
-        Assert.Equal(["1.10.0", "1.9.0", "1.2.0"], (await _defs.GetVersionsAsync("Checker", _a)).Select(d => d.Version));
+        Assert.Equal(definition.Id, (await _definitions.GetByWorkflowDefinitionIdAsync("Checker:1.9.0", _a))!.Id);
+        Assert.Null(await _definitions.GetByWorkflowDefinitionIdAsync("Checker:1.9.0", _b));
+        Assert.Equal(newest.Id, (await _definitions.GetLatestVersionAsync("Checker", _a))!.Id);
+        Assert.Equal(["1.10.0", "1.9.0", "1.2.0"], (await _definitions.GetVersionsAsync("Checker", _a)).Select(d => d.Version));
 
-        Assert.True(await _defs.IncrementUsageCountAsync(definition.Id));
-        Assert.False(await _defs.IncrementUsageCountAsync(DbObjectId.NewId()));
-        Assert.Equal(1, (await _defs.GetVersionAsync("Checker", "1.9.0", _a))!.UsageCount);
+        Assert.True(await _definitions.IncrementUsageCountAsync(definition.Id));
+        Assert.False(await _definitions.IncrementUsageCountAsync(DbObjectId.NewId()));
+        Assert.Equal(1, (await _definitions.GetVersionAsync("Checker", "1.9.0", _a))!.UsageCount);
 
-        Assert.True(await _defs.DeleteAsync(definition.Id));
-        Assert.Null(await _defs.GetByIdAsync(definition.Id));
+        Assert.True(await _definitions.DeleteAsync(definition.Id));
+        Assert.Null(await _definitions.GetByIdAsync(definition.Id));
     }
 
     [Fact]
@@ -70,20 +70,20 @@ public class WorkflowDefinitionAndApprovalGateRepositoryTests
         var idle = await Add("3", _a, -1, active: false);
         await Add("4", _b);
 
-        var all = await _defs.GetAllAsync(_a, 2, 2);
+        var all = await _definitions.GetAllAsync(_a, 2, 2);
         Assert.Equal([web.Id], all.Select(d => d.Id));
         Assert.Equal(3, all.TotalRecordsCount);
-        Assert.Equal([ops.Id], (await _defs.GetByCategoryAsync("ops", _a)).Select(d => d.Id));
-        Assert.Equal([ops.Id], (await _defs.SearchByNameAsync("OPS", _a)).Select(d => d.Id));
+        Assert.Equal([ops.Id], (await _definitions.GetByCategoryAsync("ops", _a)).Select(d => d.Id));
+        Assert.Equal([ops.Id], (await _definitions.SearchByNameAsync("OPS", _a)).Select(d => d.Id));
 
         async Task<IEnumerable<DbObjectId>> Query(string? type = null, string? term = null, string? tag = null, bool? active = null,
                                                   string? ns = null)
-            => (await _defs.QueryAsync(type, null, term, tag, active, ns, _a)).Select(d => d.Id);
+            => (await _definitions.QueryAsync(type, null, term, tag, active, ns, _a)).Select(d => d.Id);
         Assert.Equal([idle.Id, web.Id], await Query(type: "Checker"));
         Assert.Equal([idle.Id], await Query(term: "V3"));
         Assert.Equal([ops.Id], await Query(tag: "ops"));
         Assert.Equal([idle.Id], await Query(active: false));
         Assert.Equal([ops.Id], await Query(ns: "ops"));
-        await Assert.ThrowsAsync<InvalidOperationException>(() => _defs.GetAllAsync(new TestContext(null)));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => _definitions.GetAllAsync(new TestContext(null)));
     }
 }
