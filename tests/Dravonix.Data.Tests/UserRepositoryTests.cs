@@ -20,7 +20,7 @@ public class UserRepositoryTests
         var tenant = DbObjectId.NewId();
         var ann = await _users.CreateUserAsync(new DravonixUser
         {
-            UserId = "u1", Email = "ann@x.com", Username = "ann", IsActive = true, OwnerTenantId = tenant
+            UserId = "u1", Email = "Ann@X.com", Username = "ann", IsActive = true, OwnerTenantId = tenant
         });
         Assert.False(ann.Id.IsNullOrEmpty());
         Assert.Equal(ann.Id, (await _users.GetByIdAsync("u1"))!.Id);

@@ -7,8 +7,9 @@ public class DravonixUser
 {
     public DbObjectId Id { get; set; }
     public string? UserId { get; set; }
+    private string? _email;
     /// <summary>Stored lower-cased</summary>
-    public string? Email { get; set; }
+    public string? Email { get => _email; set => _email = value?.ToLowerInvariant(); }
     public string? Username { get; set; }
     public bool IsActive { get; set; }
     public bool IsVerified { get; set; }
