@@ -77,6 +77,7 @@ public class ApiClientRepositoryTests
         Assert.Equal(["alpha"], Ids(await _clients.GetActiveForApplicationAsync(ctx, ctx)));
         Assert.Equal(["beta"], Ids(await _clients.GetByScopeForApplicationAsync("write", ctx, ctx)));
         Assert.Equal(["gamma", "beta", "alpha"], Ids(await _clients.GetPagedAsync(ctx)));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => _clients.GetForTenantAsync(new TestContext(null)));
         Page(await _clients.SearchClientsForTenantAsync("ALPH", ctx), 1, "alpha");
         Page(await _clients.SearchClientsForApplicationAsync("ga", ctx, ctx), 0);
         Page(await _clients.QueryApiClientsAsync(new ApiClientQuery

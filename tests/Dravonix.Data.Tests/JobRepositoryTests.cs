@@ -140,6 +140,7 @@ public class JobRepositoryTests
         Assert.Equal(["b", "a"], Ids(await _jobs.GetPendingJobsForCurrentApplicationAsync(ctx, ctx)));
         Assert.Equal(["a", "c"], Ids(await _jobs.GetByWorkflowIdForCurrentApplicationAsync(wf, ctx, ctx)));
         Assert.Equal(["b"], Ids(await _jobs.GetChildJobsForCurrentApplicationAsync(parent, ctx, ctx)));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => _jobs.GetByStatusAsync(JobStatus.Pending, new TestContext(null)));
 
         var page = await _jobs.GetByStatusAsync(JobStatus.Pending, ctx, pageNumber: 2, pageSize: 3);
         Assert.Equal(["a"], Ids(page));

@@ -56,5 +56,7 @@ public class ProcessRepositoryTests
         Assert.False(await _processes.ExistsAsync(r1.Id));
         Assert.False(await _processes.DeleteAsync(r1.Id));
         await Assert.ThrowsAsync<InvalidOperationException>(() => _processes.GetPagedAsync(new TestContext(null)));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => _processes.GetByStatusAsync(ProcessStatus.Running, new TestContext(null)));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => _processes.GetRunningProcessesAsync(new TestContext(null)));
     }
 }

@@ -73,5 +73,6 @@ public class WorkflowRepositoryTests
         Assert.Equal(2, active.TotalRecordsCount);
         Assert.Equal([completed.Id], (await _workflows.GetByStatusAsync(WorkflowStatus.Completed, a)).Select(w => w.Id));
         await Assert.ThrowsAsync<InvalidOperationException>(() => _workflows.GetPagedAsync(new TestContext(null)));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => _workflows.GetByStatusAsync(WorkflowStatus.Completed, new TestContext(null)));
     }
 }

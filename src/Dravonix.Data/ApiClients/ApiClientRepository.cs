@@ -91,7 +91,7 @@ public class ApiClientRepository : DravonixDbRepository, IApiClientRepository, I
         int pageSize = 50)
         => await GetApiClientsAsync(new ApiClientQuery
         {
-            OwnerTenantId = tenantContext.CurrentTenantId?.ToString(),
+            OwnerTenantId = (tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set")).ToString(),
             PageIndex = pageNumber - 1,
             PageSize = pageSize
         });
@@ -101,7 +101,7 @@ public class ApiClientRepository : DravonixDbRepository, IApiClientRepository, I
         int maxResults = 1000)
         => await GetApiClientsAsync(new ApiClientQuery
         {
-            OwnerTenantId = tenantContext.CurrentTenantId?.ToString(),
+            OwnerTenantId = (tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set")).ToString(),
             PageSize = maxResults
         });
 
@@ -110,7 +110,7 @@ public class ApiClientRepository : DravonixDbRepository, IApiClientRepository, I
         int maxResults = 1000)
         => await GetApiClientsAsync(new ApiClientQuery
         {
-            OwnerTenantId = tenantContext.CurrentTenantId?.ToString(),
+            OwnerTenantId = (tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set")).ToString(),
             IsActive = true,
             PageSize = maxResults
         });
@@ -121,7 +121,7 @@ public class ApiClientRepository : DravonixDbRepository, IApiClientRepository, I
         int maxResults = 1000)
         => await GetApiClientsAsync(new ApiClientQuery
         {
-            OwnerTenantId = tenantContext.CurrentTenantId?.ToString(),
+            OwnerTenantId = (tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set")).ToString(),
             Scope = scope,
             PageSize = maxResults
         });
@@ -133,7 +133,7 @@ public class ApiClientRepository : DravonixDbRepository, IApiClientRepository, I
         int maxResults = 1000)
         => await GetApiClientsAsync(new ApiClientQuery
         {
-            OwnerTenantId = tenantContext.CurrentTenantId?.ToString(),
+            OwnerTenantId = (tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set")).ToString(),
             CreatedAfterUtc = startDateUtc,
             CreatedBeforeUtc = endDateUtc,
             PageSize = maxResults
@@ -146,7 +146,7 @@ public class ApiClientRepository : DravonixDbRepository, IApiClientRepository, I
         int maxResults = 1000)
         => await GetApiClientsAsync(new ApiClientQuery
         {
-            OwnerTenantId = tenantContext.CurrentTenantId?.ToString(),
+            OwnerTenantId = (tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set")).ToString(),
             OwnerApplicationId = applicationContext.CurrentApplicationId?.ToString(),
             Namespace = applicationContext.CurrentNamespace,
             PageSize = maxResults
@@ -158,7 +158,7 @@ public class ApiClientRepository : DravonixDbRepository, IApiClientRepository, I
         int maxResults = 1000)
         => await GetApiClientsAsync(new ApiClientQuery
         {
-            OwnerTenantId = tenantContext.CurrentTenantId?.ToString(),
+            OwnerTenantId = (tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set")).ToString(),
             OwnerApplicationId = applicationContext.CurrentApplicationId?.ToString(),
             Namespace = applicationContext.CurrentNamespace,
             IsActive = true,
@@ -172,7 +172,7 @@ public class ApiClientRepository : DravonixDbRepository, IApiClientRepository, I
         int maxResults = 1000)
         => await GetApiClientsAsync(new ApiClientQuery
         {
-            OwnerTenantId = tenantContext.CurrentTenantId?.ToString(),
+            OwnerTenantId = (tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set")).ToString(),
             OwnerApplicationId = applicationContext.CurrentApplicationId?.ToString(),
             Namespace = applicationContext.CurrentNamespace,
             Scope = scope,
@@ -245,7 +245,7 @@ public class ApiClientRepository : DravonixDbRepository, IApiClientRepository, I
     {
         var query = new ApiClientQuery
         {
-            OwnerTenantId = tenantContext.CurrentTenantId?.ToString(),
+            OwnerTenantId = (tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set")).ToString(),
             SearchTerm = searchTerm,
             PageIndex = pageNumber - 1,
             PageSize = pageSize
@@ -278,7 +278,7 @@ public class ApiClientRepository : DravonixDbRepository, IApiClientRepository, I
     {
         var query = new ApiClientQuery
         {
-            OwnerTenantId = tenantContext.CurrentTenantId?.ToString(),
+            OwnerTenantId = (tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set")).ToString(),
             PageIndex = pageNumber - 1,
             PageSize = pageSize
         };
@@ -298,7 +298,7 @@ public class ApiClientRepository : DravonixDbRepository, IApiClientRepository, I
     {
         var query = new ApiClientQuery
         {
-            OwnerTenantId = tenantContext.CurrentTenantId?.ToString(),
+            OwnerTenantId = (tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set")).ToString(),
             IsActive = true,
             PageIndex = pageNumber - 1,
             PageSize = pageSize
@@ -318,7 +318,7 @@ public class ApiClientRepository : DravonixDbRepository, IApiClientRepository, I
     {
         var query = new ApiClientQuery
         {
-            OwnerTenantId = tenantContext.CurrentTenantId?.ToString(),
+            OwnerTenantId = (tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set")).ToString(),
             Scope = scope,
             PageIndex = pageNumber - 1,
             PageSize = pageSize
@@ -336,7 +336,7 @@ public class ApiClientRepository : DravonixDbRepository, IApiClientRepository, I
     {
         var query = new ApiClientQuery
         {
-            OwnerTenantId = tenantContext.CurrentTenantId?.ToString(),
+            OwnerTenantId = (tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set")).ToString(),
             CreatedAfterUtc = startDateUtc,
             CreatedBeforeUtc = endDateUtc,
             PageIndex = pageNumber - 1,
@@ -357,7 +357,7 @@ public class ApiClientRepository : DravonixDbRepository, IApiClientRepository, I
     {
         var query = new ApiClientQuery
         {
-            OwnerTenantId = tenantContext.CurrentTenantId?.ToString(),
+            OwnerTenantId = (tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set")).ToString(),
             OwnerApplicationId = applicationContext.CurrentApplicationId?.ToString(),
             Namespace = applicationContext.CurrentNamespace,
             PageIndex = pageNumber - 1,
@@ -378,7 +378,7 @@ public class ApiClientRepository : DravonixDbRepository, IApiClientRepository, I
     {
         var query = new ApiClientQuery
         {
-            OwnerTenantId = tenantContext.CurrentTenantId?.ToString(),
+            OwnerTenantId = (tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set")).ToString(),
             OwnerApplicationId = applicationContext.CurrentApplicationId?.ToString(),
             Namespace = applicationContext.CurrentNamespace,
             IsActive = true,
@@ -401,7 +401,7 @@ public class ApiClientRepository : DravonixDbRepository, IApiClientRepository, I
     {
         var query = new ApiClientQuery
         {
-            OwnerTenantId = tenantContext.CurrentTenantId?.ToString(),
+            OwnerTenantId = (tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set")).ToString(),
             OwnerApplicationId = applicationContext.CurrentApplicationId?.ToString(),
             Namespace = applicationContext.CurrentNamespace,
             Scope = scope,
@@ -424,7 +424,7 @@ public class ApiClientRepository : DravonixDbRepository, IApiClientRepository, I
     {
         var query = new ApiClientQuery
         {
-            OwnerTenantId = tenantContext.CurrentTenantId?.ToString(),
+            OwnerTenantId = (tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set")).ToString(),
             OwnerApplicationId = applicationContext.CurrentApplicationId?.ToString(),
             Namespace = applicationContext.CurrentNamespace,
             SearchTerm = searchTerm,

@@ -126,7 +126,7 @@ public class JobRepository : DravonixDbRepository, IJobRepository
         var query = new JobQuery
         {
             Status = status,
-            OwnerTenantId = tenantContext.CurrentTenantId?.ToString(),
+            OwnerTenantId = (tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set")).ToString(),
             PageIndex = pageNumber - 1,
             PageSize = pageSize,
             SortBy = "CreatedOnUtc",
@@ -144,7 +144,7 @@ public class JobRepository : DravonixDbRepository, IJobRepository
         var query = new JobQuery
         {
             JobType = jobType,
-            OwnerTenantId = tenantContext.CurrentTenantId?.ToString(),
+            OwnerTenantId = (tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set")).ToString(),
             PageIndex = pageNumber - 1,
             PageSize = pageSize,
             SortBy = "CreatedOnUtc",
@@ -162,7 +162,7 @@ public class JobRepository : DravonixDbRepository, IJobRepository
         var query = new JobQuery
         {
             QueueName = queueName,
-            OwnerTenantId = tenantContext.CurrentTenantId?.ToString(),
+            OwnerTenantId = (tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set")).ToString(),
             PageIndex = pageNumber - 1,
             PageSize = pageSize,
             SortBy = "CreatedOnUtc",
@@ -180,7 +180,7 @@ public class JobRepository : DravonixDbRepository, IJobRepository
         var query = new JobQuery
         {
             Status = JobStatus.Pending,
-            OwnerTenantId = tenantContext.CurrentTenantId?.ToString(),
+            OwnerTenantId = (tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set")).ToString(),
             PageIndex = pageNumber - 1,
             PageSize = pageSize,
             SortBy = "Priority",
@@ -199,7 +199,7 @@ public class JobRepository : DravonixDbRepository, IJobRepository
         {
             Status = JobStatus.Scheduled,
             ScheduledTimeUtc = beforeUtc,
-            OwnerTenantId = tenantContext.CurrentTenantId?.ToString(),
+            OwnerTenantId = (tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set")).ToString(),
             PageIndex = pageNumber - 1,
             PageSize = pageSize,
             SortBy = "ScheduledForUtc",
@@ -217,7 +217,7 @@ public class JobRepository : DravonixDbRepository, IJobRepository
         var query = new JobQuery
         {
             WorkflowId = workflowId,
-            OwnerTenantId = tenantContext.CurrentTenantId?.ToString(),
+            OwnerTenantId = (tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set")).ToString(),
             PageIndex = pageNumber - 1,
             PageSize = pageSize,
             SortBy = "CreatedOnUtc",
@@ -235,7 +235,7 @@ public class JobRepository : DravonixDbRepository, IJobRepository
         var query = new JobQuery
         {
             ParentJobId = parentJobId,
-            OwnerTenantId = tenantContext.CurrentTenantId?.ToString(),
+            OwnerTenantId = (tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set")).ToString(),
             PageIndex = pageNumber - 1,
             PageSize = pageSize,
             SortBy = "CreatedOnUtc",
@@ -479,7 +479,7 @@ public class JobRepository : DravonixDbRepository, IJobRepository
         var query = new JobQuery
         {
             Status = status,
-            OwnerTenantId = tenantContext.CurrentTenantId?.ToString(),
+            OwnerTenantId = (tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set")).ToString(),
             OwnerApplicationId = applicationContext.CurrentApplicationId?.ToString(),
             Namespace = applicationContext.CurrentNamespace,
             PageIndex = pageNumber - 1,
@@ -501,7 +501,7 @@ public class JobRepository : DravonixDbRepository, IJobRepository
         var query = new JobQuery
         {
             JobType = jobType,
-            OwnerTenantId = tenantContext.CurrentTenantId?.ToString(),
+            OwnerTenantId = (tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set")).ToString(),
             OwnerApplicationId = applicationContext.CurrentApplicationId?.ToString(),
             Namespace = applicationContext.CurrentNamespace,
             PageIndex = pageNumber - 1,
@@ -523,7 +523,7 @@ public class JobRepository : DravonixDbRepository, IJobRepository
         var query = new JobQuery
         {
             QueueName = queueName,
-            OwnerTenantId = tenantContext.CurrentTenantId?.ToString(),
+            OwnerTenantId = (tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set")).ToString(),
             OwnerApplicationId = applicationContext.CurrentApplicationId?.ToString(),
             Namespace = applicationContext.CurrentNamespace,
             PageIndex = pageNumber - 1,
@@ -545,7 +545,7 @@ public class JobRepository : DravonixDbRepository, IJobRepository
         var query = new JobQuery
         {
             Status = JobStatus.Pending,
-            OwnerTenantId = tenantContext.CurrentTenantId?.ToString(),
+            OwnerTenantId = (tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set")).ToString(),
             OwnerApplicationId = applicationContext.CurrentApplicationId?.ToString(),
             Namespace = applicationContext.CurrentNamespace,
             PageIndex = pageNumber - 1,
@@ -567,7 +567,7 @@ public class JobRepository : DravonixDbRepository, IJobRepository
         var query = new JobQuery
         {
             WorkflowId = workflowId,
-            OwnerTenantId = tenantContext.CurrentTenantId?.ToString(),
+            OwnerTenantId = (tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set")).ToString(),
             OwnerApplicationId = applicationContext.CurrentApplicationId?.ToString(),
             Namespace = applicationContext.CurrentNamespace,
             PageIndex = pageNumber - 1,
@@ -589,7 +589,7 @@ public class JobRepository : DravonixDbRepository, IJobRepository
         var query = new JobQuery
         {
             ParentJobId = parentJobId,
-            OwnerTenantId = tenantContext.CurrentTenantId?.ToString(),
+            OwnerTenantId = (tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set")).ToString(),
             OwnerApplicationId = applicationContext.CurrentApplicationId?.ToString(),
             Namespace = applicationContext.CurrentNamespace,
             PageIndex = pageNumber - 1,

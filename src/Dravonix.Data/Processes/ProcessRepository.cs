@@ -111,7 +111,7 @@ public class ProcessRepository : DravonixDbRepository, IProcessRepository
         var query = new ProcessQuery
         {
             Status = status,
-            OwnerTenantId = tenantContext.CurrentTenantId?.ToString(),
+            OwnerTenantId = (tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set")).ToString(),
             PageIndex = pageNumber - 1,
             PageSize = pageSize,
             ExpectTotalCount = true
@@ -128,7 +128,7 @@ public class ProcessRepository : DravonixDbRepository, IProcessRepository
     {
         var query = new ProcessQuery{
            Status = ProcessStatus.Running,
-           OwnerTenantId = tenantContext.CurrentTenantId?.ToString(),
+           OwnerTenantId = (tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set")).ToString(),
            PageIndex = pageNumber - 1,
            PageSize = pageSize,
            ExpectTotalCount = true

@@ -147,7 +147,7 @@ namespace Dravonix.Data.Workflows
             var query = new WorkflowQuery
             {
                 Status = status,
-                OwnerTenantId = tenantContext.CurrentTenantId?.ToString(),
+                OwnerTenantId = (tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set")).ToString(),
                 PageIndex = pageNumber - 1,
                 PageSize = pageSize,
                 ExpectTotalCount = true
