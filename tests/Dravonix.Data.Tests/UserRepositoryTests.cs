@@ -55,5 +55,6 @@ public class UserRepositoryTests
         Assert.True(await _users.DeleteUserAsync(new UserQuery { IsActive = false }));
         Assert.Null(await _users.GetByIdAsync("u5"));
         Assert.Equal(4, (await _users.QueryUsersAsync(new UserQuery())).TotalCount);
+        Assert.Equal(4, (await _users.QueryUsersAsync(new UserQuery { Skip = 4 })).TotalCount);
     }
 }

@@ -77,7 +77,7 @@ namespace Dravonix.Data.Users
 
             // calculate total count without limit/skip
             long total = 0;
-            if (collection.Items is { Count: > 0 })
+            if (collection.Items is { Count: > 0 } || query.Skip > 0)
             {
                 total = await users.CountAsync();
             }
