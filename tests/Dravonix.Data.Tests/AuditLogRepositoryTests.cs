@@ -82,6 +82,7 @@ public class AuditLogRepositoryTests
         Page(await _logs.GetByTenantIdPagedAsync(t, 2, 3), 4, "a");
         Page(await _logs.GetPagedAsync(t, "u1", pageNumber: 2, pageSize: 2), 3, "a");
         Page(await _logs.GetPagedAsync(l => l.IsSecurityEvent, pageNumber: 1, pageSize: 2), 3, "d", "e");
+        Page(await _logs.GetPagedAsync(l => l.IsSecurityEvent, q => q.OrderBy(l => l.Timestamp), 1, 2), 3, "a", "e");
 
         Assert.Equal(2, await _logs.ArchiveOldLogsAsync(_t0.AddMinutes(2.5), t));
         Assert.Equal(["d", "c"], Ids(await _logs.GetByTenantIdAsync(t)));

@@ -31,6 +31,7 @@ public class IncidentRepositoryTests
         var (page, total) = await _incidents.GetPagedAsync(pageSize: 1);
         Assert.Equal(2, total);
         Assert.Equal(second.Id, Assert.Single(page).Id);
+        Assert.Equal(first.Id, Assert.Single((await _incidents.GetPagedAsync(orderBy: q => q.OrderBy(i => i.CreatedOnUtc), pageSize: 1)).Item1).Id);
 
         Assert.True(await _incidents.DeleteAsync(first.Id));
         Assert.False(await _incidents.ExistsAsync(first.Id));

@@ -36,6 +36,8 @@ public class MonitorRepositoryTests
         var (page, total) = await _monitors.GetPagedAsync(m => m.OwnerTenantId == owner, pageNumber: 2, pageSize: 1);
         Assert.Equal(2, total);
         Assert.Equal(http.Id, Assert.Single(page).Id);
+        (page, _) = await _monitors.GetPagedAsync(m => m.OwnerTenantId == owner, q => q.OrderBy(m => m.CreatedOnUtc), 2, 1);
+        Assert.Equal(ping.Id, Assert.Single(page).Id);
 
         Assert.Equal(2, (await _monitors.GetMonitorsForTenantAsync(tenant)).Count);
         Assert.Equal(http.Id, Assert.Single(await _monitors.GetActiveMonitorsAsync(tenant)).Id);

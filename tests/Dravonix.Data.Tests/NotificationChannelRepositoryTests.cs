@@ -35,6 +35,8 @@ public class NotificationChannelRepositoryTests
         var (page, total) = await _channels.GetPagedAsync(n => n.OwnerTenantId == owner, pageSize: 1);
         Assert.Equal(2, total);
         Assert.Equal(hook.Id, Assert.Single(page).Id);
+        (page, _) = await _channels.GetPagedAsync(n => n.OwnerTenantId == owner, q => q.OrderBy(n => n.CreatedOnUtc), pageSize: 1);
+        Assert.Equal(email.Id, Assert.Single(page).Id);
 
         Assert.Equal(2, (await _channels.GetChannelsForTenantAsync(tenant)).Count);
         Assert.Equal(email.Id, Assert.Single(await _channels.GetChannelsByTypeAsync(NotificationChannelType.Email, tenant)).Id);

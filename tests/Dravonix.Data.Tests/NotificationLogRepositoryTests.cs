@@ -32,6 +32,7 @@ public class NotificationLogRepositoryTests
 
         var (page, total) = await _logs.GetPagedAsync(pageNumber: 2, pageSize: 3);
         Assert.Equal([a.Id], page.Select(l => l.Id));
+        Assert.Equal([d.Id], (await _logs.GetPagedAsync(orderBy: q => q.OrderBy(l => l.SentAt), pageNumber: 2, pageSize: 3)).Item1.Select(l => l.Id));
         Assert.Equal(4, total);
         Assert.Equal([b.Id, a.Id], (await _logs.GetBySubscriptionIdAsync(sub)).Select(l => l.Id));
         Assert.Equal([c.Id, a.Id], (await _logs.GetByTriggerAsync(NotificationTrigger.IncidentCreated)).Select(l => l.Id));

@@ -38,6 +38,8 @@ public class NotificationSubscriptionRepositoryTests
         var (items, total) = await _subs.GetPagedAsync(s => s.OwnerTenantId == _tenant.CurrentTenantId!.Value, pageSize: 1);
         Assert.Single(items);
         Assert.Equal(2, total);
+        (items, _) = await _subs.GetPagedAsync(s => s.OwnerTenantId == _tenant.CurrentTenantId!.Value, q => q.OrderBy(s => s.Email), pageSize: 1);
+        Assert.Equal(ann.Id, Assert.Single(items).Id);
         Assert.Equal(2, (await _subs.GetSubscriptionsForTenantAsync(_tenant)).Count);
         Assert.Equal(ann.Id, Assert.Single(await _subs.GetByStatusPageIdAsync(_page, _tenant)).Id);
         Assert.Equal(ann.Id, Assert.Single(await _subs.GetActiveSubscriptionsAsync(_tenant)).Id);

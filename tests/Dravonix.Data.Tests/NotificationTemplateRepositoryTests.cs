@@ -42,6 +42,8 @@ public class NotificationTemplateRepositoryTests
         var (page, total) = await _templates.GetPagedAsync(t => t.OwnerTenantId == _tenant.CurrentTenantId!.Value, pageSize: 1);
         Assert.Single(page);
         Assert.Equal(2, total);
+        (page, _) = await _templates.GetPagedAsync(t => t.OwnerTenantId == _tenant.CurrentTenantId!.Value, q => q.OrderBy(t => t.Name), pageSize: 1);
+        Assert.Equal(down.Id, Assert.Single(page).Id);
         Assert.Equal(2, (await _templates.GetTemplatesForTenantAsync(_tenant)).Count);
         Assert.Equal(down.Id, Assert.Single(await _templates.GetByChannelTypeAsync(Email, _tenant)).Id);
         Assert.Equal(up.Id, Assert.Single(await _templates.GetByTriggerAsync(IncidentResolved, _tenant)).Id);

@@ -37,6 +37,8 @@ public class StatusPageRepositoryTests
         var (items, total) = await _pages.GetPagedAsync(p => p.OwnerTenantId == _tenant.CurrentTenantId!.Value, pageNumber: 2, pageSize: 1);
         Assert.Equal(draft.Id, Assert.Single(items).Id);
         Assert.Equal(2, total);
+        (items, _) = await _pages.GetPagedAsync(p => p.OwnerTenantId == _tenant.CurrentTenantId!.Value, q => q.OrderBy(p => p.CreatedOnUtc), 2, 1);
+        Assert.Equal(live.Id, Assert.Single(items).Id);
         Assert.Equal(2, (await _pages.GetStatusPagesForTenantAsync(_tenant)).Count);
         Assert.Equal(live.Id, (await _pages.GetBySlugAsync("live"))!.Id);
         Assert.Equal(live.Id, Assert.Single(await _pages.GetPublishedPagesAsync(_tenant)).Id);

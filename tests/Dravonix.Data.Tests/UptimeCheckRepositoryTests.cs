@@ -34,6 +34,8 @@ public class UptimeCheckRepositoryTests
         var (page, total) = await _checks.GetPagedAsync(c => c.OwnerTenantId == owner && c.MonitorId == monitor, pageSize: 2);
         Assert.Equal(3, total);
         Assert.Equal([c2.Id, c1.Id], page.Select(c => c.Id));
+        (page, _) = await _checks.GetPagedAsync(c => c.OwnerTenantId == owner && c.MonitorId == monitor, q => q.OrderBy(c => c.CheckedAtUtc), pageSize: 2);
+        Assert.Equal([c0.Id, c1.Id], page.Select(c => c.Id));
 
         var recent = await _checks.GetRecentChecksForMonitorAsync(monitor, tenant, maxResults: 2);
         Assert.Equal([c2.Id, c1.Id], recent.Select(c => c.Id));

@@ -39,6 +39,8 @@ public class WorkflowMetricsRepositoryTests
 
         var (items, total) = await _metrics.GetPagedAsync(m => m.TenantId == a.CurrentTenantId!.Value, null, 1, 1);
         Assert.Equal([m4.Id], items.Select(m => m.Id));
+        (items, _) = await _metrics.GetPagedAsync(m => m.TenantId == a.CurrentTenantId!.Value, q => q.OrderBy(m => m.Timestamp), 1, 1);
+        Assert.Equal([old.Id], items.Select(m => m.Id));
         Assert.Equal(5, total);
         Assert.Equal([m3.Id, m2.Id, m1.Id], (await _metrics.GetMetricsForWorkflowAsync(_wf, a)).Select(m => m.Id));
         Assert.Equal([m4.Id, m3.Id, m2.Id], (await _metrics.GetMetricsAsync(_t0.AddMinutes(1), _t0.AddMinutes(3), a)).Select(m => m.Id));

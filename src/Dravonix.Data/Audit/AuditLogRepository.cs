@@ -78,8 +78,7 @@ public class AuditLogRepository : DravonixDbRepository, IAuditLogRepository
 
         var totalCount = await query.CountAsync();
 
-        var results = await query
-            .OrderByDescending(a => a.Timestamp)
+        var results = await (orderBy != null ? query.OrderBy(orderBy) : query.OrderByDescending(a => a.Timestamp))
             .Skip((pageNumber - 1) * pageSize)
             .Take(pageSize)
             .FetchAsync<DravonixAuditLog, DravonixAuditLogCollection>();

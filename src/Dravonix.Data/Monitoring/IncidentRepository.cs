@@ -90,8 +90,7 @@ public class IncidentRepository(DravonixDbCentre dbCentre, DravonixAppConfig app
 
         var totalCount = await query.CountAsync();
 
-        var incidents = await query
-            .OrderByDescending(i => i.CreatedOnUtc)
+        var incidents = await (orderBy != null ? query.OrderBy(orderBy) : query.OrderByDescending(i => i.CreatedOnUtc))
             .Skip((pageNumber - 1) * pageSize)
             .Take(pageSize)
             .FetchAsync<Incident, IncidentCollection>();

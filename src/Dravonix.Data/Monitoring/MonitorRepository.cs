@@ -101,8 +101,7 @@ public class MonitorRepository : DravonixDbRepository, IMonitorRepository
         var totalCount = await query.CountAsync();
 
         // Default ordering by creation date descending
-        var monitors = await query
-            .OrderByDescending(m => m.CreatedOnUtc)
+        var monitors = await (orderBy != null ? query.OrderBy(orderBy) : query.OrderByDescending(m => m.CreatedOnUtc))
             .Skip((pageNumber - 1) * pageSize)
             .Take(pageSize)
             .FetchAsync<UptimeMonitor, UptimeMonitorCollection>();

@@ -84,8 +84,7 @@ public class NotificationChannelRepository : DravonixDbRepository, INotification
 
         var totalCount = await query.CountAsync();
 
-        var items = await query
-            .OrderByDescending(n => n.CreatedOnUtc)
+        var items = await (orderBy != null ? query.OrderBy(orderBy) : query.OrderByDescending(n => n.CreatedOnUtc))
             .Skip((pageNumber - 1) * pageSize)
             .Take(pageSize)
             .FetchAsync<NotificationChannel, NotificationChannelCollection>();

@@ -59,8 +59,7 @@ public class NotificationLogRepository : DravonixDbRepository, INotificationLogR
             query = query.Where(filter);
 
         var totalCount = await query.CountAsync();
-        var items = await query
-            .OrderByDescending(l => l.SentAt)
+        var items = await (orderBy != null ? query.OrderBy(orderBy) : query.OrderByDescending(l => l.SentAt))
             .Skip((pageNumber - 1) * pageSize)
             .Take(pageSize)
             .FetchAsync<NotificationLog, NotificationLogCollection>();

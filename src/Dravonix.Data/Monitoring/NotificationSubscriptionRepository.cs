@@ -73,8 +73,7 @@ public class NotificationSubscriptionRepository : DravonixDbRepository, INotific
 
         var totalCount = await query.CountAsync();
 
-        var items = await query
-            .OrderByDescending(s => s.CreatedOnUtc)
+        var items = await (orderBy != null ? query.OrderBy(orderBy) : query.OrderByDescending(s => s.CreatedOnUtc))
             .Skip((pageNumber - 1) * pageSize)
             .Take(pageSize)
             .FetchAsync<NotificationSubscription, NotificationSubscriptionCollection>();

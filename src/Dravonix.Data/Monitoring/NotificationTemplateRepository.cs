@@ -118,8 +118,7 @@ public class NotificationTemplateRepository : DravonixDbRepository, INotificatio
 
         var totalCount = await query.CountAsync();
 
-        var templates = await query
-            .OrderByDescending(t => t.CreatedOnUtc)
+        var templates = await (orderBy != null ? query.OrderBy(orderBy) : query.OrderByDescending(t => t.CreatedOnUtc))
             .Skip((pageNumber - 1) * pageSize)
             .Take(pageSize)
             .FetchAsync<NotificationTemplateCollection>();

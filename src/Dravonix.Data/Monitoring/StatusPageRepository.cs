@@ -70,8 +70,7 @@ public class StatusPageRepository(DravonixDbCentre dbCentre, DravonixAppConfig a
         var totalCount = await countQuery.CountAsync();
 
         // Fetch paginated data
-        var items = await countQuery
-            .OrderByDescending(s => s.CreatedOnUtc)
+        var items = await (orderBy != null ? countQuery.OrderBy(orderBy) : countQuery.OrderByDescending(s => s.CreatedOnUtc))
             .Skip((pageNumber - 1) * pageSize)
             .Take(pageSize)
             .FetchAsync<StatusPage, StatusPageCollection>();

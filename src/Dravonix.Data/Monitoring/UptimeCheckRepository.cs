@@ -61,7 +61,7 @@ public class UptimeCheckRepository(
 
         var totalCount = await query.CountAsync();
 
-        var orderedResults = query.OrderByDescending(c => c.CheckedAtUtc);
+        var orderedResults = orderBy != null ? query.OrderBy(orderBy) : query.OrderByDescending(c => c.CheckedAtUtc);
         var results = await orderedResults
             .Skip((pageNumber - 1) * pageSize)
             .Take(pageSize)

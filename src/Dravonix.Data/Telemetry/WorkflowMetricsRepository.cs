@@ -75,8 +75,7 @@ public class WorkflowMetricsRepository(
 
         var totalCount = await query.CountAsync();
 
-        var items = await query
-            .OrderByDescending(m => m.Timestamp)
+        var items = await (orderBy != null ? query.OrderBy(orderBy) : query.OrderByDescending(m => m.Timestamp))
             .Skip((pageNumber - 1) * pageSize)
             .Take(pageSize)
             .FetchAsync<WorkflowMetrics, WorkflowMetricsCollection>();

@@ -11,6 +11,8 @@ public interface IMongoQuery<T> where T : class
     IMongoQuery<T> Where(Expression<Func<T, bool>> predicate);
     IMongoQuery<T> Where(FilterDefinition<T> filter);
     IMongoQuery<T> OrderByDescending<TKey>(Expression<Func<T, TKey>> key);
+    /// <summary>Sorts as <paramref name="order"/> orders a queryable: its OrderBy/ThenBy keys, in place of any sort before.</summary>
+    IMongoQuery<T> OrderBy(Func<IQueryable<T>, IOrderedQueryable<T>> order);
     IMongoQuery<T> Skip(int count);
     IMongoQuery<T> Take(int count);
     IMongoQuery<T> Limit(int count);

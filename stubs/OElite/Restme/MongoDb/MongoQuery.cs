@@ -21,6 +21,18 @@ public class MongoQuery<T>(IMongoCollection<T> collection) : IMongoQuery<T> wher
     public IMongoQuery<T> OrderByDescending<TKey>(Expression<Func<T, TKey>> key)
         => With(q => q._sort = Builders<T>.Sort.Descending(new ExpressionFieldDefinition<T>(key)));
 
+    public IMongoQuery<T> OrderBy(Func<IQueryable<T>, IOrderedQueryable<T>> order) => With(q =>
+    {
+        var keys = new List<SortDefinition<T>>();
+        for (var call = order(Enumerable.Empty<T>().AsQueryable()).Expression as MethodCallExpression; call != null;
+             call = call.Arguments[0] as MethodCallExpression)
+        {
+            var key = new ExpressionFieldDefinition<T>((LambdaExpression)((UnaryExpression)call.Arguments[1]).Operand);
+            keys.Insert(0, call.Method.Name.EndsWith("Descending") ? Builders<T>.Sort.Descending(key) : Builders<T>.Sort.Ascending(key));
+        }
+        q._sort = Builders<T>.Sort.Combine(keys);
+    });
+
     public IMongoQuery<T> Skip(int count) => With(q => q._skip = count);
 
     public IMongoQuery<T> Take(int count) => With(q => q._limit = count);
