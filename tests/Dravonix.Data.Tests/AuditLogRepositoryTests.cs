@@ -117,7 +117,11 @@ public class AuditLogRepositoryTests
             () => _logs.GetByEventTypeAsync("", "Login"),
             () => _logs.GetSecurityEventsAsync("bad", _t0, DateTime.UtcNow),
             () => _logs.GetByTimeRangeAsync(" ", _t0, DateTime.UtcNow),
-            () => _logs.GetByTenantIdPagedAsync("bad")
+            () => _logs.GetByTenantIdPagedAsync("bad"),
+            () => _logs.GetByEntityAsync("Doc", "r1", 10, "bad"),
+            () => _logs.GetByUserAsync("u1", 10, "bad"),
+            () => _logs.GetPagedAsync("bad"),
+            () => _logs.ArchiveOldLogsAsync(DateTime.UtcNow, "bad")
         };
         foreach (var call in calls)
             await Assert.ThrowsAsync<ArgumentException>(call);

@@ -287,8 +287,12 @@ public class AuditLogRepository : DravonixDbRepository, IAuditLogRepository
         var query = DbCentre.AuditLogs
             .Where(a => a.ResourceType == entityType && a.ResourceId == entityId);
 
-        if (!string.IsNullOrEmpty(tenantId) && DbObjectId.TryParse(tenantId, out var tenantIdValue))
+        if (!string.IsNullOrEmpty(tenantId))
+        {
+            if (!DbObjectId.TryParse(tenantId, out var tenantIdValue))
+                throw new ArgumentException("Invalid tenant ID format", nameof(tenantId));
             query = query.Where(a => a.OwnerTenantId == tenantIdValue);
+        }
 
         var results = await query
             .OrderByDescending(a => a.Timestamp)
@@ -307,8 +311,12 @@ public class AuditLogRepository : DravonixDbRepository, IAuditLogRepository
         var query = DbCentre.AuditLogs
             .Where(a => a.UserId == userId);
 
-        if (!string.IsNullOrEmpty(tenantId) && DbObjectId.TryParse(tenantId, out var tenantIdValue))
+        if (!string.IsNullOrEmpty(tenantId))
+        {
+            if (!DbObjectId.TryParse(tenantId, out var tenantIdValue))
+                throw new ArgumentException("Invalid tenant ID format", nameof(tenantId));
             query = query.Where(a => a.OwnerTenantId == tenantIdValue);
+        }
 
         var results = await query
             .OrderByDescending(a => a.Timestamp)
@@ -330,8 +338,12 @@ public class AuditLogRepository : DravonixDbRepository, IAuditLogRepository
     {
         IMongoQuery<DravonixAuditLog> query = DbCentre.AuditLogs;
 
-        if (!string.IsNullOrEmpty(tenantId) && DbObjectId.TryParse(tenantId, out var tenantIdValue))
+        if (!string.IsNullOrEmpty(tenantId))
+        {
+            if (!DbObjectId.TryParse(tenantId, out var tenantIdValue))
+                throw new ArgumentException("Invalid tenant ID format", nameof(tenantId));
             query = query.Where(a => a.OwnerTenantId == tenantIdValue);
+        }
 
         if (!string.IsNullOrEmpty(userId))
             query = query.Where(a => a.UserId == userId);
@@ -370,8 +382,12 @@ public class AuditLogRepository : DravonixDbRepository, IAuditLogRepository
         var query = DbCentre.AuditLogs
             .Where(a => a.Timestamp < olderThanUtc);
 
-        if (!string.IsNullOrEmpty(tenantId) && DbObjectId.TryParse(tenantId, out var tenantIdValue))
+        if (!string.IsNullOrEmpty(tenantId))
+        {
+            if (!DbObjectId.TryParse(tenantId, out var tenantIdValue))
+                throw new ArgumentException("Invalid tenant ID format", nameof(tenantId));
             query = query.Where(a => a.OwnerTenantId == tenantIdValue);
+        }
 
         var result = await query.DeleteAsync();
 
