@@ -3,6 +3,7 @@ using OElite;
 using OElite.Restme.MongoDb;
 using Dravonix.Common.Audit;
 using Dravonix.Common.Infrastructure;
+using Dravonix.Data.Configuration;
 using Dravonix.Data.Interfaces;
 using System.Linq.Expressions;
 
@@ -94,8 +95,8 @@ public class AuditLogRepository : DravonixDbRepository, IAuditLogRepository
 
     public async Task<DravonixAuditLogCollection> GetByTenantIdAsync(string tenantId, int maxResults = 1000)
     {
-        if (maxResults > 100000)
-            maxResults = 100000;
+        if (maxResults > QueryLimits.AbsoluteMaxLimit)
+            maxResults = QueryLimits.AbsoluteMaxLimit;
 
         if (!DbObjectId.TryParse(tenantId, out var tenantIdValue))
             throw new ArgumentException("Invalid tenant ID format", nameof(tenantId));
@@ -123,8 +124,8 @@ public class AuditLogRepository : DravonixDbRepository, IAuditLogRepository
 
     public async Task<DravonixAuditLogCollection> GetByUserIdAsync(string tenantId, string userId, int maxResults = 1000)
     {
-        if (maxResults > 100000)
-            maxResults = 100000;
+        if (maxResults > QueryLimits.AbsoluteMaxLimit)
+            maxResults = QueryLimits.AbsoluteMaxLimit;
         if (string.IsNullOrWhiteSpace(tenantId))
             throw new ArgumentException("Tenant ID is required", nameof(tenantId));
         if (string.IsNullOrWhiteSpace(userId))
@@ -146,8 +147,8 @@ public class AuditLogRepository : DravonixDbRepository, IAuditLogRepository
     public async Task<DravonixAuditLogCollection> GetByEventTypeAsync(
         string tenantId, string eventType, int maxResults = 1000)
     {
-        if (maxResults > 100000)
-            maxResults = 100000;
+        if (maxResults > QueryLimits.AbsoluteMaxLimit)
+            maxResults = QueryLimits.AbsoluteMaxLimit;
         if (string.IsNullOrWhiteSpace(tenantId))
             throw new ArgumentException("Tenant ID is required", nameof(tenantId));
         if (string.IsNullOrWhiteSpace(eventType))
@@ -169,8 +170,8 @@ public class AuditLogRepository : DravonixDbRepository, IAuditLogRepository
     public async Task<DravonixAuditLogCollection> GetSecurityEventsAsync(
         string tenantId, DateTime startUtc, DateTime endUtc, int maxResults = 1000)
     {
-        if (maxResults > 100000)
-            maxResults = 100000;
+        if (maxResults > QueryLimits.AbsoluteMaxLimit)
+            maxResults = QueryLimits.AbsoluteMaxLimit;
         if (string.IsNullOrWhiteSpace(tenantId))
             throw new ArgumentException("Tenant ID is required", nameof(tenantId));
         if (!DbObjectId.TryParse(tenantId, out var tenantIdValue))
@@ -190,8 +191,8 @@ public class AuditLogRepository : DravonixDbRepository, IAuditLogRepository
     public async Task<DravonixAuditLogCollection> GetByTimeRangeAsync(
         string tenantId, DateTime startUtc, DateTime endUtc, int maxResults = 1000)
     {
-        if (maxResults > 100000)
-            maxResults = 100000;
+        if (maxResults > QueryLimits.AbsoluteMaxLimit)
+            maxResults = QueryLimits.AbsoluteMaxLimit;
         if (string.IsNullOrWhiteSpace(tenantId))
             throw new ArgumentException("Tenant ID is required", nameof(tenantId));
         if (!DbObjectId.TryParse(tenantId, out var tenantIdValue))
@@ -281,8 +282,8 @@ public class AuditLogRepository : DravonixDbRepository, IAuditLogRepository
     public async Task<DravonixAuditLogCollection> GetByEntityAsync(
         string entityType, string entityId, int maxResults, string tenantId)
     {
-        if (maxResults > 100000)
-            maxResults = 100000;
+        if (maxResults > QueryLimits.AbsoluteMaxLimit)
+            maxResults = QueryLimits.AbsoluteMaxLimit;
 
         var query = DbCentre.AuditLogs
             .Where(a => a.ResourceType == entityType && a.ResourceId == entityId);
@@ -305,8 +306,8 @@ public class AuditLogRepository : DravonixDbRepository, IAuditLogRepository
     public async Task<DravonixAuditLogCollection> GetByUserAsync(
         string userId, int maxResults, string tenantId)
     {
-        if (maxResults > 100000)
-            maxResults = 100000;
+        if (maxResults > QueryLimits.AbsoluteMaxLimit)
+            maxResults = QueryLimits.AbsoluteMaxLimit;
 
         var query = DbCentre.AuditLogs
             .Where(a => a.UserId == userId);

@@ -10,6 +10,7 @@ using Dravonix.Common.Interfaces;
 using Dravonix.Common.Infrastructure;
 using Dravonix.Common.Jobs;
 using Dravonix.Common.Jobs.Enums;
+using Dravonix.Data.Configuration;
 using Dravonix.Data.Interfaces;
 using OElite;
 using OElite.Data;
@@ -426,8 +427,8 @@ public class JobRepository : DravonixDbRepository, IJobRepository
     {
         statusesToClean ??= [JobStatus.Completed, JobStatus.Failed, JobStatus.Cancelled];
 
-        if (maxResults > 100000)
-            maxResults = 100000;
+        if (maxResults > QueryLimits.AbsoluteMaxLimit)
+            maxResults = QueryLimits.AbsoluteMaxLimit;
         
         var deleteCount = 0L;
         var oldJobs = await DbCentre.Jobs
@@ -459,8 +460,8 @@ public class JobRepository : DravonixDbRepository, IJobRepository
         }
 
         // Guard against unbounded queries
-        if (maxResults > 100000)
-            maxResults = 100000; // Cap at 100k to prevent OOM
+        if (maxResults > QueryLimits.AbsoluteMaxLimit)
+            maxResults = QueryLimits.AbsoluteMaxLimit; // Cap at 100k to prevent OOM
 
         var childJobs = await DbCentre.Jobs
                                       .Where(j => j.DependencyJobIds.Contains(parentJobId) && j.OwnerTenantId == tenantContext.CurrentTenantId.Value)

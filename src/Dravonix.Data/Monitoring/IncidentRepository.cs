@@ -3,6 +3,7 @@ using Dravonix.Common.Infrastructure;
 using Dravonix.Common.Interfaces;
 using Dravonix.Common.Monitoring;
 using Dravonix.Common.Monitoring.Enums;
+using Dravonix.Data.Configuration;
 using OElite;
 using OElite.Restme.MongoDb;
 
@@ -116,8 +117,8 @@ public class IncidentRepository(DravonixDbCentre dbCentre, DravonixAppConfig app
         }
 
         // Enforce max result limit (safety: never return more than 100k records)
-        if (maxResults > 100000)
-            maxResults = 100000;
+        if (maxResults > QueryLimits.AbsoluteMaxLimit)
+            maxResults = QueryLimits.AbsoluteMaxLimit;
 
         var incidents = await DbCentre.Incidents
             .Where(i => (int)i.Status != (int)IncidentStatus.Resolved &&
@@ -144,8 +145,8 @@ public class IncidentRepository(DravonixDbCentre dbCentre, DravonixAppConfig app
         }
 
         // Enforce max result limit (safety: never return more than 100k records)
-        if (maxResults > 100000)
-            maxResults = 100000;
+        if (maxResults > QueryLimits.AbsoluteMaxLimit)
+            maxResults = QueryLimits.AbsoluteMaxLimit;
 
         var incidents = await DbCentre.Incidents
             .Where(i => i.MonitorId == monitorId &&
@@ -173,8 +174,8 @@ public class IncidentRepository(DravonixDbCentre dbCentre, DravonixAppConfig app
 
         // Enforce max result limit (safety: never return more than 100k records)
         // When no specific results are passed from client, we must cap at max to prevent CPU/heap overload
-        if (maxResults > 100000)
-            maxResults = 100000;
+        if (maxResults > QueryLimits.AbsoluteMaxLimit)
+            maxResults = QueryLimits.AbsoluteMaxLimit;
 
         var incidents = await DbCentre.Incidents
             .Where(i => (int)i.Status == (int)status &&
@@ -242,8 +243,8 @@ public class IncidentRepository(DravonixDbCentre dbCentre, DravonixAppConfig app
         }
 
         // Enforce max result limit (safety: never return more than 100k records)
-        if (maxResults > 100000)
-            maxResults = 100000;
+        if (maxResults > QueryLimits.AbsoluteMaxLimit)
+            maxResults = QueryLimits.AbsoluteMaxLimit;
 
         var incidents = await DbCentre.Incidents
             .Where(i => i.MonitorId == monitorId && i.OwnerTenantId == currentTenantId.Value)
@@ -266,8 +267,8 @@ public class IncidentRepository(DravonixDbCentre dbCentre, DravonixAppConfig app
         }
 
         // Enforce max result limit (safety: never return more than 100k records)
-        if (maxResults > 100000)
-            maxResults = 100000;
+        if (maxResults > QueryLimits.AbsoluteMaxLimit)
+            maxResults = QueryLimits.AbsoluteMaxLimit;
 
         var incidents = await DbCentre.Incidents
             .Where(i => (int)i.Status != (int)IncidentStatus.Resolved && i.OwnerTenantId == currentTenantId.Value)
@@ -290,8 +291,8 @@ public class IncidentRepository(DravonixDbCentre dbCentre, DravonixAppConfig app
         }
 
         // Enforce max result limit (safety: never return more than 100k records)
-        if (maxResults > 100000)
-            maxResults = 100000;
+        if (maxResults > QueryLimits.AbsoluteMaxLimit)
+            maxResults = QueryLimits.AbsoluteMaxLimit;
 
         var incidents = await DbCentre.Incidents
             .Where(i => (int)i.Severity == (int)severity && i.OwnerTenantId == currentTenantId.Value)
@@ -314,8 +315,8 @@ public class IncidentRepository(DravonixDbCentre dbCentre, DravonixAppConfig app
         }
 
         // Enforce max result limit (safety: never return more than 100k records)
-        if (maxResults > 100000)
-            maxResults = 100000;
+        if (maxResults > QueryLimits.AbsoluteMaxLimit)
+            maxResults = QueryLimits.AbsoluteMaxLimit;
 
         var incidents = await DbCentre.Incidents
             .Where(i => i.CreatedOnUtc >= startDate &&

@@ -6,6 +6,7 @@ using Dravonix.Common.Infrastructure;
 using Dravonix.Common.Interfaces;
 using Dravonix.Common.Monitoring;
 using Dravonix.Common.Monitoring.Enums;
+using Dravonix.Data.Configuration;
 using Dravonix.Data.Interfaces;
 
 namespace Dravonix.Data.Monitoring;
@@ -122,9 +123,9 @@ public class MonitorRepository : DravonixDbRepository, IMonitorRepository
             throw new InvalidOperationException("Tenant context not set");
         }
 
-        if (maxResults > 100000)
+        if (maxResults > QueryLimits.AbsoluteMaxLimit)
         {
-            maxResults = 100000;
+            maxResults = QueryLimits.AbsoluteMaxLimit;
         }
 
         return await DbCentre.UptimeMonitors
@@ -146,9 +147,9 @@ public class MonitorRepository : DravonixDbRepository, IMonitorRepository
             throw new InvalidOperationException("Tenant context not set");
         }
 
-        if (maxResults > 100000)
+        if (maxResults > QueryLimits.AbsoluteMaxLimit)
         {
-            maxResults = 100000;
+            maxResults = QueryLimits.AbsoluteMaxLimit;
         }
 
         return await DbCentre.UptimeMonitors
@@ -171,9 +172,9 @@ public class MonitorRepository : DravonixDbRepository, IMonitorRepository
             throw new InvalidOperationException("Tenant context not set");
         }
 
-        if (maxResults > 100000)
+        if (maxResults > QueryLimits.AbsoluteMaxLimit)
         {
-            maxResults = 100000;
+            maxResults = QueryLimits.AbsoluteMaxLimit;
         }
 
         return await DbCentre.UptimeMonitors

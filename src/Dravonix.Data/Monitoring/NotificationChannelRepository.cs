@@ -6,6 +6,7 @@ using Dravonix.Common.Infrastructure;
 using Dravonix.Common.Interfaces;
 using Dravonix.Common.Monitoring;
 using Dravonix.Common.Monitoring.Enums;
+using Dravonix.Data.Configuration;
 using Dravonix.Data.Interfaces;
 
 namespace Dravonix.Data.Monitoring;
@@ -105,9 +106,9 @@ public class NotificationChannelRepository : DravonixDbRepository, INotification
             throw new InvalidOperationException("Tenant context not set");
         }
 
-        if (maxResults > 100000)
+        if (maxResults > QueryLimits.AbsoluteMaxLimit)
         {
-            maxResults = 100000;
+            maxResults = QueryLimits.AbsoluteMaxLimit;
         }
 
         return await DbCentre.NotificationChannels
@@ -128,9 +129,9 @@ public class NotificationChannelRepository : DravonixDbRepository, INotification
             throw new InvalidOperationException("Tenant context not set");
         }
 
-        if (maxResults > 100000)
+        if (maxResults > QueryLimits.AbsoluteMaxLimit)
         {
-            maxResults = 100000;
+            maxResults = QueryLimits.AbsoluteMaxLimit;
         }
 
         return await DbCentre.NotificationChannels
@@ -151,9 +152,9 @@ public class NotificationChannelRepository : DravonixDbRepository, INotification
             throw new InvalidOperationException("Tenant context not set");
         }
 
-        if (maxResults > 100000)
+        if (maxResults > QueryLimits.AbsoluteMaxLimit)
         {
-            maxResults = 100000;
+            maxResults = QueryLimits.AbsoluteMaxLimit;
         }
 
         return await DbCentre.NotificationChannels

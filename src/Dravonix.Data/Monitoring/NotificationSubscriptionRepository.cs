@@ -1,3 +1,4 @@
+using Dravonix.Data.Configuration;
 using Dravonix.Data.Interfaces;
 using OElite;
 using Dravonix.Common.Interfaces;
@@ -86,8 +87,8 @@ public class NotificationSubscriptionRepository : DravonixDbRepository, INotific
         var tenantId = tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set");
 
         // Apply a hard upper limit to prevent excessive data retrieval
-        if (maxResults > 100000)
-            maxResults = 100000;
+        if (maxResults > QueryLimits.AbsoluteMaxLimit)
+            maxResults = QueryLimits.AbsoluteMaxLimit;
 
         return await DbCentre.NotificationSubscriptions
             .Where(s => s.OwnerTenantId == tenantId)
@@ -101,8 +102,8 @@ public class NotificationSubscriptionRepository : DravonixDbRepository, INotific
         var tenantId = tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set");
 
         // Apply a hard upper limit to prevent excessive data retrieval
-        if (maxResults > 100000)
-            maxResults = 100000;
+        if (maxResults > QueryLimits.AbsoluteMaxLimit)
+            maxResults = QueryLimits.AbsoluteMaxLimit;
 
         return await DbCentre.NotificationSubscriptions
             .Where(s => s.IsActive && s.StatusPageId == statusPageId && s.OwnerTenantId == tenantId)
@@ -116,8 +117,8 @@ public class NotificationSubscriptionRepository : DravonixDbRepository, INotific
         var tenantId = tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set");
 
         // Apply a hard upper limit to prevent excessive data retrieval
-        if (maxResults > 100000)
-            maxResults = 100000;
+        if (maxResults > QueryLimits.AbsoluteMaxLimit)
+            maxResults = QueryLimits.AbsoluteMaxLimit;
 
         return await DbCentre.NotificationSubscriptions
             .Where(s => s.IsActive && s.OwnerTenantId == tenantId)
@@ -179,13 +180,13 @@ public class NotificationSubscriptionRepository : DravonixDbRepository, INotific
         var tenantId = tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set");
 
         // Apply a hard upper limit to prevent excessive data retrieval
-        if (maxResults > 100000)
-            maxResults = 100000;
+        if (maxResults > QueryLimits.AbsoluteMaxLimit)
+            maxResults = QueryLimits.AbsoluteMaxLimit;
 
         // Fetch a bounded set per tenant first, then apply the search filter in-memory.
         var subscriptions = await DbCentre.NotificationSubscriptions
             .Where(s => s.OwnerTenantId == tenantId)
-            .Take(100000)
+            .Take(QueryLimits.AbsoluteMaxLimit)
             .FetchAsync<NotificationSubscription, NotificationSubscriptionCollection>();
 
         // Apply search filter in-memory and respect the maxResults constraint

@@ -5,6 +5,7 @@ using Dravonix.Common.Infrastructure;
 using Dravonix.Common.Interfaces;
 using Dravonix.Common.Monitoring;
 using Dravonix.Common.Monitoring.Enums;
+using Dravonix.Data.Configuration;
 using Dravonix.Data.Interfaces;
 
 namespace Dravonix.Data.Monitoring;
@@ -135,7 +136,7 @@ public class NotificationTemplateRepository : DravonixDbRepository, INotificatio
     {
         var tenantId = tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set");
 
-                if (maxResults > 100000) maxResults = 100000;
+        if (maxResults > QueryLimits.AbsoluteMaxLimit) maxResults = QueryLimits.AbsoluteMaxLimit;
 
         return await DbCentre.NotificationTemplates
             .Where(t => t.OwnerTenantId == tenantContext.CurrentTenantId.Value)
@@ -154,7 +155,7 @@ public class NotificationTemplateRepository : DravonixDbRepository, INotificatio
     {
         var tenantId = tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set");
 
-                if (maxResults > 100000) maxResults = 100000;
+        if (maxResults > QueryLimits.AbsoluteMaxLimit) maxResults = QueryLimits.AbsoluteMaxLimit;
 
         return await DbCentre.NotificationTemplates
             .Where(t => t.ChannelType == channelType &&
@@ -174,7 +175,7 @@ public class NotificationTemplateRepository : DravonixDbRepository, INotificatio
     {
         var tenantId = tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set");
 
-                if (maxResults > 100000) maxResults = 100000;
+        if (maxResults > QueryLimits.AbsoluteMaxLimit) maxResults = QueryLimits.AbsoluteMaxLimit;
 
         return await DbCentre.NotificationTemplates
             .Where(t => t.Trigger == trigger &&
@@ -226,7 +227,7 @@ public class NotificationTemplateRepository : DravonixDbRepository, INotificatio
     {
         var tenantId = tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set");
 
-                if (maxResults > 100000) maxResults = 100000;
+        if (maxResults > QueryLimits.AbsoluteMaxLimit) maxResults = QueryLimits.AbsoluteMaxLimit;
 
         return await DbCentre.NotificationTemplates
             .Where(t => t.IsActive && t.OwnerTenantId == tenantContext.CurrentTenantId.Value)
@@ -245,12 +246,12 @@ public class NotificationTemplateRepository : DravonixDbRepository, INotificatio
     {
         var tenantId = tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set");
 
-                if (maxResults > 100000) maxResults = 100000;
+        if (maxResults > QueryLimits.AbsoluteMaxLimit) maxResults = QueryLimits.AbsoluteMaxLimit;
 
         // First get templates for the tenant
         var templates = await DbCentre.NotificationTemplates
             .Where(t => t.OwnerTenantId == tenantContext.CurrentTenantId.Value)
-            .Take(100000)
+            .Take(QueryLimits.AbsoluteMaxLimit)
             .FetchAsync<NotificationTemplateCollection>();
 
         // Then filter in memory

@@ -3,6 +3,7 @@ using OElite.Restme.MongoDb;
 using Dravonix.Common.Infrastructure;
 using Dravonix.Common.Interfaces;
 using Dravonix.Common.Monitoring;
+using Dravonix.Data.Configuration;
 using Dravonix.Data.Interfaces;
 
 namespace Dravonix.Data.Monitoring;
@@ -89,7 +90,7 @@ public class StatusPageRepository(DravonixDbCentre dbCentre, DravonixAppConfig a
         }
 
         // Cap at maximum allowed
-        if (maxResults > 100000) maxResults = 100000;
+        if (maxResults > QueryLimits.AbsoluteMaxLimit) maxResults = QueryLimits.AbsoluteMaxLimit;
 
         // Query only if belongs to current tenant
         var result = await DbCentre.StatusPages
@@ -116,7 +117,7 @@ public class StatusPageRepository(DravonixDbCentre dbCentre, DravonixAppConfig a
         }
 
         // Cap at maximum allowed
-        if (maxResults > 100000) maxResults = 100000;
+        if (maxResults > QueryLimits.AbsoluteMaxLimit) maxResults = QueryLimits.AbsoluteMaxLimit;
 
         // Query only if: published AND belongs to current tenant, newest first
         var result = await DbCentre.StatusPages
@@ -140,11 +141,11 @@ public class StatusPageRepository(DravonixDbCentre dbCentre, DravonixAppConfig a
         }
 
         // Cap at maximum allowed
-        if (maxResults > 100000) maxResults = 100000;
+        if (maxResults > QueryLimits.AbsoluteMaxLimit) maxResults = QueryLimits.AbsoluteMaxLimit;
 
         var allPages = await DbCentre.StatusPages
             .Where(s => s.OwnerTenantId == tenantId.Value)
-            .Take(100000)
+            .Take(QueryLimits.AbsoluteMaxLimit)
             .FetchAsync<StatusPage, StatusPageCollection>();
 
         var filtered = allPages

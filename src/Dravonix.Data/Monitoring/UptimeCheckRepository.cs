@@ -1,5 +1,6 @@
 using Dravonix.Common.Interfaces;
 using Dravonix.Common.Monitoring;
+using Dravonix.Data.Configuration;
 using Dravonix.Data.Interfaces;
 using MongoQueryExtensions = OElite.Restme.MongoDb.MongoQueryExtensions;
 
@@ -83,9 +84,9 @@ public class UptimeCheckRepository(
             throw new InvalidOperationException("Tenant context not set");
         }
 
-        if (maxResults > 100000)
+        if (maxResults > QueryLimits.AbsoluteMaxLimit)
         {
-            maxResults = 100000;
+            maxResults = QueryLimits.AbsoluteMaxLimit;
         }
 
         var results = await this.DbCentre.UptimeCheckResults
@@ -113,9 +114,9 @@ public class UptimeCheckRepository(
             throw new InvalidOperationException("Tenant context not set");
         }
 
-        if (maxResults > 100000)
+        if (maxResults > QueryLimits.AbsoluteMaxLimit)
         {
-            maxResults = 100000;
+            maxResults = QueryLimits.AbsoluteMaxLimit;
         }
 
         var results = await this.DbCentre.UptimeCheckResults
@@ -156,7 +157,7 @@ public class UptimeCheckRepository(
     /// </summary>
     public async Task<long> CleanupOldCheckResultsAsync(DateTime olderThanUtc, int maxResults = 10000)
     {
-        if (maxResults > 100000) { maxResults = 100000; }
+        if (maxResults > QueryLimits.AbsoluteMaxLimit) { maxResults = QueryLimits.AbsoluteMaxLimit; }
         long deletedCount = 0;
         var oldResults = await this.DbCentre.UptimeCheckResults
             .Where(c => c.CheckedAtUtc < olderThanUtc)

@@ -2,6 +2,7 @@ using MongoDB.Driver;
 using Dravonix.Common.Infrastructure;
 using Dravonix.Common.Interfaces;
 using Dravonix.Common.Telemetry;
+using Dravonix.Data.Configuration;
 using Dravonix.Data.Interfaces;
 using OElite;
 using OElite.Restme.MongoDb;
@@ -96,7 +97,7 @@ public class WorkflowExecutionTraceRepository : DravonixDbRepository, IWorkflowE
         int maxResults = 1000)
     {
         var tenantId = tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set");
-        if (maxResults > 100000) maxResults = 100000;
+        if (maxResults > QueryLimits.AbsoluteMaxLimit) maxResults = QueryLimits.AbsoluteMaxLimit;
         
         var traces = await this.DbCentre.WorkflowExecutionTraces
             .Where(t => t.WorkflowInfo.WorkflowId == workflowId && t.TenantId == tenantId)
@@ -125,7 +126,7 @@ public class WorkflowExecutionTraceRepository : DravonixDbRepository, IWorkflowE
         int maxResults = 1000)
     {
         var tenantId = tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set");
-        if (maxResults > 100000) maxResults = 100000;
+        if (maxResults > QueryLimits.AbsoluteMaxLimit) maxResults = QueryLimits.AbsoluteMaxLimit;
         
         var traces = await this.DbCentre.WorkflowExecutionTraces
             .Where(t => t.CreatedOnUtc >= fromDate && t.CreatedOnUtc <= toDate && t.TenantId == tenantId)
@@ -139,7 +140,7 @@ public class WorkflowExecutionTraceRepository : DravonixDbRepository, IWorkflowE
     public async Task<WorkflowExecutionTraceCollection> GetActiveTracesAsync(ITenantContext tenantContext, int maxResults = 1000)
     {
         var tenantId = tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set");
-        if (maxResults > 100000) maxResults = 100000;
+        if (maxResults > QueryLimits.AbsoluteMaxLimit) maxResults = QueryLimits.AbsoluteMaxLimit;
         
         var traces = await this.DbCentre.WorkflowExecutionTraces
             .Where(t => t.ExecutionInfo.Status == WorkflowExecutionResult.Running && t.TenantId == tenantId)
@@ -152,7 +153,7 @@ public class WorkflowExecutionTraceRepository : DravonixDbRepository, IWorkflowE
 
     public async Task<long> CleanupOldTracesAsync(DateTime olderThanUtc, int maxResults = 10000)
     {
-        if (maxResults > 100000) maxResults = 100000;
+        if (maxResults > QueryLimits.AbsoluteMaxLimit) maxResults = QueryLimits.AbsoluteMaxLimit;
         
         var tracesToDelete = await this.DbCentre.WorkflowExecutionTraces
             .Where(t => t.CreatedOnUtc < olderThanUtc)
@@ -200,7 +201,7 @@ public class WorkflowExecutionTraceRepository : DravonixDbRepository, IWorkflowE
         int maxResults = 1000)
     {
         var tenantId = tenantContext.CurrentTenantId ?? throw new InvalidOperationException("Tenant context not set");
-        if (maxResults > 100000) maxResults = 100000;
+        if (maxResults > QueryLimits.AbsoluteMaxLimit) maxResults = QueryLimits.AbsoluteMaxLimit;
         
         var traces = await this.DbCentre.WorkflowExecutionTraces
             .Where(t => 

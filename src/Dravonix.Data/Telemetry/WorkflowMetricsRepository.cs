@@ -6,6 +6,7 @@ using OElite;
 using Dravonix.Common.Infrastructure;
 using OElite.Restme.MongoDb;
 using System.Linq.Expressions;
+using Dravonix.Data.Configuration;
 using Dravonix.Data.Interfaces;
 
 namespace Dravonix.Data.Telemetry;
@@ -94,8 +95,8 @@ public class WorkflowMetricsRepository(
     {
         if (tenantContext.CurrentTenantId is null) 
             throw new InvalidOperationException("Tenant context not set");
-        if (maxResults > 100000)
-            maxResults = 100000; // Safety limit
+        if (maxResults > QueryLimits.AbsoluteMaxLimit)
+            maxResults = QueryLimits.AbsoluteMaxLimit; // Safety limit
 
         return await DbCentre.WorkflowMetrics
             .Where(m => 
@@ -118,8 +119,8 @@ public class WorkflowMetricsRepository(
     {
         if (tenantContext.CurrentTenantId is null)
             throw new InvalidOperationException("Tenant context not set");
-        if (maxResults > 100000)
-            maxResults = 100000; // Safety limit
+        if (maxResults > QueryLimits.AbsoluteMaxLimit)
+            maxResults = QueryLimits.AbsoluteMaxLimit; // Safety limit
 
         return await DbCentre.WorkflowMetrics
             .Where(m => 
@@ -182,8 +183,8 @@ public class WorkflowMetricsRepository(
     /// </summary>
     public async Task<long> CleanupOldMetricsAsync(DateTime olderThanUtc, int maxResults = 10000)
     {
-        if (maxResults > 100000) 
-            maxResults = 100000; // Safety limit
+        if (maxResults > QueryLimits.AbsoluteMaxLimit) 
+            maxResults = QueryLimits.AbsoluteMaxLimit; // Safety limit
         var records = await DbCentre.WorkflowMetrics
             .Where(m => m.Timestamp < olderThanUtc)
             .Take(maxResults)

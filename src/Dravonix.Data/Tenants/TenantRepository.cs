@@ -5,6 +5,7 @@ using OElite;
 using OElite.Restme.MongoDb;
 using Dravonix.Common.Infrastructure;
 using Dravonix.Common.Tenants;
+using Dravonix.Data.Configuration;
 using Dravonix.Data.Interfaces;
 
 namespace Dravonix.Data.Tenants;
@@ -157,8 +158,8 @@ public class TenantRepository : DravonixDbRepository, ITenantRepository
     private static async Task<DravonixTenantCollection> FetchAsync(IMongoQuery<DravonixTenant> query, int maxResults)
     {
         // Guard against unbounded queries
-        if (maxResults > 100000)
-            maxResults = 100000;
+        if (maxResults > QueryLimits.AbsoluteMaxLimit)
+            maxResults = QueryLimits.AbsoluteMaxLimit;
 
         return await query.OrderByDescending(t => t.CreatedOnUtc)
                           .Take(maxResults)
