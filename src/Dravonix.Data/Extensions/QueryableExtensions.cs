@@ -1,5 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using Microsoft.Extensions.Logging;
+using Dravonix.Data.Configuration;
 
 namespace Dravonix.Data.Extensions;
 
@@ -58,10 +59,10 @@ public static class QueryableExtensions
         ILogger logger)
     {
         // Rough estimate: 5KB per object
-        var estimatedMemory = results.Count * 5000;
+        var estimatedMemory = results.Count * MemoryLimits.EstimatedBytesPerEntity;
         var estimatedMb = estimatedMemory / 1_000_000.0;
         
-        if (estimatedMemory > 50_000_000) // 50MB
+        if (estimatedMemory > MemoryLimits.MaxResultSetSizeBytes) // 50MB
         {
             logger.LogWarning(
                 "Large result set: {QueryName} returned {Count} items (~{SizeMB:F2}MB)",
