@@ -121,7 +121,7 @@ public class IncidentRepository(DravonixDbCentre dbCentre, DravonixAppConfig app
             maxResults = QueryLimits.AbsoluteMaxLimit;
 
         var incidents = await DbCentre.Incidents
-            .Where(i => (int)i.Status != (int)IncidentStatus.Resolved &&
+            .Where(i => i.Status != IncidentStatus.Resolved &&
                        i.OwnerTenantId == currentTenantId.Value)
             .OrderByDescending(i => i.CreatedOnUtc)
             .Take(maxResults)
@@ -178,7 +178,7 @@ public class IncidentRepository(DravonixDbCentre dbCentre, DravonixAppConfig app
             maxResults = QueryLimits.AbsoluteMaxLimit;
 
         var incidents = await DbCentre.Incidents
-            .Where(i => (int)i.Status == (int)status &&
+            .Where(i => i.Status == status &&
                        i.OwnerTenantId == currentTenantId.Value)
             .OrderByDescending(i => i.CreatedOnUtc)
             .Take(maxResults)
@@ -271,7 +271,7 @@ public class IncidentRepository(DravonixDbCentre dbCentre, DravonixAppConfig app
             maxResults = QueryLimits.AbsoluteMaxLimit;
 
         var incidents = await DbCentre.Incidents
-            .Where(i => (int)i.Status != (int)IncidentStatus.Resolved && i.OwnerTenantId == currentTenantId.Value)
+            .Where(i => i.Status != IncidentStatus.Resolved && i.OwnerTenantId == currentTenantId.Value)
             .OrderByDescending(i => i.CreatedOnUtc)
             .Take(maxResults)
             .FetchAsync<Incident, IncidentCollection>();
@@ -295,7 +295,7 @@ public class IncidentRepository(DravonixDbCentre dbCentre, DravonixAppConfig app
             maxResults = QueryLimits.AbsoluteMaxLimit;
 
         var incidents = await DbCentre.Incidents
-            .Where(i => (int)i.Severity == (int)severity && i.OwnerTenantId == currentTenantId.Value)
+            .Where(i => i.Severity == severity && i.OwnerTenantId == currentTenantId.Value)
             .OrderByDescending(i => i.CreatedOnUtc)
             .Take(maxResults)
             .FetchAsync<Incident, IncidentCollection>();

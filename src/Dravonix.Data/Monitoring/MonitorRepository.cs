@@ -178,7 +178,7 @@ public class MonitorRepository : DravonixDbRepository, IMonitorRepository
         }
 
         return await DbCentre.UptimeMonitors
-            .Where(m => (int)m.MonitorType == (int)type && m.OwnerTenantId == tenantContext.CurrentTenantId.Value)
+            .Where(m => m.MonitorType == type && m.OwnerTenantId == tenantContext.CurrentTenantId.Value)
             .Take(maxResults)
             .FetchAsync<UptimeMonitor, UptimeMonitorCollection>();
     }

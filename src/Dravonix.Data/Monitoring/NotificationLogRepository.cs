@@ -64,7 +64,7 @@ public class NotificationLogRepository : DravonixDbRepository, INotificationLogR
             .Take(pageSize)
             .FetchAsync<NotificationLog, NotificationLogCollection>();
 
-        return ((List<NotificationLog>)items, totalCount);
+        return (items, totalCount);
     }
 
     public async Task<NotificationLogCollection> GetBySubscriptionIdAsync(DbObjectId subscriptionId)
