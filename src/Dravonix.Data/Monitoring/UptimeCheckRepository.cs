@@ -2,7 +2,6 @@ using Dravonix.Common.Interfaces;
 using Dravonix.Common.Monitoring;
 using Dravonix.Data.Configuration;
 using Dravonix.Data.Interfaces;
-using MongoQueryExtensions = OElite.Restme.MongoDb.MongoQueryExtensions;
 
 namespace Dravonix.Data.Monitoring;
 
