@@ -62,16 +62,16 @@ public class StatusPageRepository(DravonixDbCentre dbCentre, DravonixAppConfig a
         int pageSize = 50)
     {
         // Get total count with filter
-        var countQuery = DbCentre.StatusPages;
+        var query = DbCentre.StatusPages;
         if (filter != null)
         {
-            countQuery = countQuery.Where(filter);
+            query = query.Where(filter);
         }
 
-        var totalCount = await countQuery.CountAsync();
+        var totalCount = await query.CountAsync();
 
         // Fetch paginated data
-        var items = await (orderBy != null ? countQuery.OrderBy(orderBy) : countQuery.OrderByDescending(s => s.CreatedOnUtc))
+        var items = await (orderBy != null ? query.OrderBy(orderBy) : query.OrderByDescending(s => s.CreatedOnUtc))
             .Skip((pageNumber - 1) * pageSize)
             .Take(pageSize)
             .FetchAsync<StatusPage, StatusPageCollection>();
