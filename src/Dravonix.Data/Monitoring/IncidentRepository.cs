@@ -229,7 +229,7 @@ public class IncidentRepository(DravonixDbCentre dbCentre, DravonixAppConfig app
 
     #endregion
 
-    #region Existing Queries (already implemented)
+    #region Tenant-Aware Queries
 
     /// <summary>
     /// Gets incidents by monitor ID (tenant-aware).

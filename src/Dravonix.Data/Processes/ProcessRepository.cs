@@ -23,7 +23,7 @@ public class ProcessRepository : DravonixDbRepository, IProcessRepository
         
     }
 
-    #region IGenericRepository Implementation
+    #region Basic CRUD Operations
 
     public async Task<DravonixProcess?> GetByIdAsync(DbObjectId id)
     {
