@@ -85,10 +85,8 @@ public class WorkflowExecutionTraceRepository : DravonixDbRepository, IWorkflowE
             .Take(pageSize)
             .FetchAsync<WorkflowExecutionTrace, WorkflowExecutionTraceCollection>(false);
             
-        var collection = new WorkflowExecutionTraceCollection();
-        collection.AddRange(traces);
-        collection.TotalRecordsCount = (int)totalCount;
-        return collection;
+        traces.TotalRecordsCount = (int)totalCount;
+        return traces;
     }
 
     public async Task<WorkflowExecutionTraceCollection> GetTracesForWorkflowAsync(
