@@ -28,6 +28,10 @@ public class QueryPerformanceLoggerTests
         Assert.Null(log.GetQueryStats("a"));
         Assert.Empty(log.GetAllStats());
         Assert.Empty(log.GetSlowQueries());
+
+        Parallel.For(0, 2_000_000, _ => log.LogQuery("often", 1, 1));
+        var often = log.GetQueryStats("often")!;
+        Assert.Equal((2_000_000L, 2_000_000L, 2_000_000L), (often.TotalExecutions, often.TotalElapsedMs, often.TotalResultCount));
     }
 }
 

@@ -40,12 +40,15 @@ namespace Dravonix.Data.Monitoring
                 },
                 (_, existing) =>
                 {
-                    existing.TotalExecutions++;
-                    existing.TotalElapsedMs += elapsedMs;
-                    existing.MinElapsedMs = Math.Min(existing.MinElapsedMs, elapsedMs);
-                    existing.MaxElapsedMs = Math.Max(existing.MaxElapsedMs, elapsedMs);
-                    existing.TotalResultCount += resultCount;
-                    existing.LastExecutedUtc = DateTime.UtcNow;
+                    lock (existing)
+                    {
+                        existing.TotalExecutions++;
+                        existing.TotalElapsedMs += elapsedMs;
+                        existing.MinElapsedMs = Math.Min(existing.MinElapsedMs, elapsedMs);
+                        existing.MaxElapsedMs = Math.Max(existing.MaxElapsedMs, elapsedMs);
+                        existing.TotalResultCount += resultCount;
+                        existing.LastExecutedUtc = DateTime.UtcNow;
+                    }
                     return existing;
                 });
 
