@@ -2,9 +2,9 @@
 // It speaks MongoDB's wire protocol (OP_QUERY handshake, OP_MSG afterwards) on
 // loopback only and keeps all data in memory; it is lost when the process ends.
 // It answers only what the project's calls send: the handshake (hello / isMaster),
-// find, aggregate, update (a replacement by _id, with or without upsert, or a $set),
+// find, aggregate, update (a replacement by _id, with or without upsert, or a $set with any $inc),
 // delete and findAndModify (remove). Query matching, sorting, aggregation and the
-// $set operator are handed to `mingo`; BSON encoding and decoding to `bson`.
+// $set and $inc operators are handed to `mingo`; BSON encoding and decoding to `bson`.
 //
 // Numbers are kept as JS numbers, so an Int64 or a whole-valued Double comes back as
 // Int32 when it fits (an Int64 beyond that as Double); typed C# fields read them fine.

@@ -52,8 +52,9 @@ public class NotificationTemplateRepositoryTests
 
         Assert.True(await _templates.IncrementUsageCountAsync(down.Id));
         Assert.True(await _templates.IncrementUsageCountAsync(down.Id));
+        await Task.WhenAll(Enumerable.Range(0, 8).Select(_ => _templates.IncrementUsageCountAsync(down.Id)));
         var used = await _templates.GetByIdAsync(down.Id);
-        Assert.Equal(2, used.UsageCount);
+        Assert.Equal(10, used.UsageCount);
         Assert.NotNull(used.LastUsedUtc);
         Assert.False(await _templates.IncrementUsageCountAsync(DbObjectId.NewId()));
 

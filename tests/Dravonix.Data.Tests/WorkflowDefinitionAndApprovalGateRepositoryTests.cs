@@ -56,7 +56,8 @@ public class WorkflowDefinitionAndApprovalGateRepositoryTests
 
         Assert.True(await _definitions.IncrementUsageCountAsync(definition.Id));
         Assert.False(await _definitions.IncrementUsageCountAsync(DbObjectId.NewId()));
-        Assert.Equal(1, (await _definitions.GetVersionAsync("Checker", "1.9.0", _a))!.UsageCount);
+        await Task.WhenAll(Enumerable.Range(0, 8).Select(_ => _definitions.IncrementUsageCountAsync(definition.Id)));
+        Assert.Equal(9, (await _definitions.GetVersionAsync("Checker", "1.9.0", _a))!.UsageCount);
 
         Assert.True(await _definitions.DeleteAsync(definition.Id));
         Assert.Null(await _definitions.GetByIdAsync(definition.Id));

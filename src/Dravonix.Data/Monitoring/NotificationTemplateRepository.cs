@@ -278,11 +278,8 @@ public class NotificationTemplateRepository : DravonixDbRepository, INotificatio
         var template = await GetByIdAsync(templateId);
         if (template == null) return false;
 
-        template.UsageCount++;
-        template.LastUsedUtc = DateTime.UtcNow;
-        template.UpdatedOnUtc = DateTime.UtcNow;
-
-        await DbCentre.NotificationTemplates.ReplaceAsync(template, upsert: false);
+        await DbCentre.NotificationTemplates.Where(t => t.Id == templateId)
+            .UpdateAsync(u => u.Inc(t => t.UsageCount, 1).Set(t => t.LastUsedUtc, DateTime.UtcNow).Set(t => t.UpdatedOnUtc, DateTime.UtcNow));
         return true;
     }
 

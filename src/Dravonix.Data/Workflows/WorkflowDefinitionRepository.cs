@@ -109,8 +109,8 @@ public class WorkflowDefinitionRepository : DravonixDbRepository, IWorkflowDefin
         if (definition == null)
             return false;
 
-        definition.UsageCount++;
-        await UpdateAsync(definition);
+        await DbCentre.WorkflowDefinitions.Where(d => d.Id == id)
+            .UpdateAsync(u => u.Inc(d => d.UsageCount, 1).Set(d => d.UpdatedOnUtc, DateTime.UtcNow));
         return true;
     }
 

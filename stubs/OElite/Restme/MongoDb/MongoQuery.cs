@@ -104,7 +104,7 @@ public class MongoQuery<T>(IMongoCollection<T> collection) : IMongoQuery<T> wher
     }
 }
 
-/// <summary>The update of the documents a query matches, one field at a time.</summary>
+/// <summary>The update of the documents a query matches, one field at a time, each set or incremented in place.</summary>
 public class MongoUpdate<T>
 {
     private readonly List<UpdateDefinition<T>> _sets = [];
@@ -114,6 +114,12 @@ public class MongoUpdate<T>
     public MongoUpdate<T> Set<TField>(Expression<Func<T, TField>> field, TField value)
     {
         _sets.Add(Builders<T>.Update.Set(field, value));
+        return this;
+    }
+
+    public MongoUpdate<T> Inc<TField>(Expression<Func<T, TField>> field, TField amount)
+    {
+        _sets.Add(Builders<T>.Update.Inc(field, amount));
         return this;
     }
 }
