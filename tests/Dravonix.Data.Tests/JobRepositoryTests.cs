@@ -1,3 +1,4 @@
+using Dravonix.Common.Infrastructure;
 using Dravonix.Common.Jobs;
 using Dravonix.Common.Jobs.Enums;
 using Dravonix.Data.Jobs;
@@ -60,6 +61,9 @@ public class JobRepositoryTests
         Assert.Null(await _jobs.GetByJobIdAsync("b"));
         Assert.NotNull(await _jobs.GetByJobIdAsync("a"));
         Assert.NotNull(await _jobs.GetByJobIdAsync("c"));
+
+        var down = new DravonixAppConfig { MongoConnectionString = "mongodb://127.0.0.1:1/?serverSelectionTimeoutMS=100", DatabaseName = "down" };
+        await Assert.ThrowsAsync<TimeoutException>(() => new JobRepository(new DravonixDbCentre(down), down).DeleteJobAsync(new JobQuery { JobType = "Email" }));
     }
 
     [Fact]

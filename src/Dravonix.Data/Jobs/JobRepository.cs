@@ -102,7 +102,8 @@ public class JobRepository : DravonixDbRepository, IJobRepository
         catch (Exception ex)
         {
             System.Console.WriteLine($"Error deleting jobs: {ex.Message}");
-            return false;
+            if (ex is ArgumentNullException) return false; // a query that names no filter deletes nothing
+            throw;
         }
     }
     
