@@ -93,6 +93,8 @@ public class JobRepositoryTests
         Assert.True(await _jobs.IncrementRetryCountAsync(job.Id));
         job = (await _jobs.GetByJobIdAsync("job-1"))!;
         Assert.Equal((JobStatus.Queued, 1), (job.Status, job.RetryCount));
+        await Task.WhenAll(Enumerable.Range(0, 8).Select(_ => _jobs.IncrementRetryCountAsync(job.Id)));
+        Assert.Equal(9, (await _jobs.GetByJobIdAsync("job-1"))!.RetryCount);
     }
 
     [Fact]

@@ -359,12 +359,9 @@ public class JobRepository : DravonixDbRepository, IJobRepository
         if (job == null)
             return false;
 
-        job.RetryCount++;
-        job.Status = JobStatus.Queued;
-        job.UpdatedOnUtc = System.DateTime.UtcNow;
-
-        // Use ReplaceAsync to preserve subclass-specific fields
-        await DbCentre.Jobs.ReplaceAsync(job);
+        // Update the named fields only, which preserves subclass-specific fields
+        await DbCentre.Jobs.Where(j => j.Id == jobId).UpdateAsync(u => u.Inc(j => j.RetryCount, 1)
+            .Set(j => j.Status, JobStatus.Queued).Set(j => j.UpdatedOnUtc, System.DateTime.UtcNow));
         return true;
     }
 
